@@ -1,0 +1,18 @@
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.GraphicsInterface;
+using Autodesk.AutoCAD.Geometry;
+using MagiCloudController.UIData;
+using MagiCloudController.Utils;
+using System.Windows;
+using System.Windows.Media.Media3D;
+
+namespace Magiloud.Connect.AutoCAD.Utils
+{
+    /// <summary>
+    /// Result of a selection run: completed, cancelled by the user, or failed.
+    /// </summary>
+    public enum SelectObjectsRetVal { OK, Cancelled, Error };
+
+}
