@@ -13,6 +13,12 @@ namespace FnoLineItemData
         ON_HOLD,
         OBSOLETE,
         ACTIVE,
-        UNDEFINED
+        UNDEFINED,
+        DISABLED,
+        ENABLED,
+        NEW,
+        AUTH,
+        UNKNOWN,
+        SUPERSEDED
     }
 }
