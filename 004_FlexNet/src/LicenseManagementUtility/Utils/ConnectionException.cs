@@ -101,16 +101,4 @@ namespace LicenseManagementUtility.Utils
         protected LicenseInformationServiceConnectionException(SerializationInfo info, StreamingContext context) { }
     }
 
-
-    /// <summary>
-    /// Exception thrown when the return date is set backwards
-    /// </summary>
-    internal class ReturnDateException : Exception
-    {
-        /// <summary>
-        /// Constructor with message
-        /// </summary>
-        /// <param name="message">Error message.</param>
-        public ReturnDateException(string message) : base(message) { }
-    }
 }

@@ -280,7 +280,7 @@ namespace LicenseManagementUtility.Utils
             // entries.
             product.EnabledInTrustedStorage = !productLicenseSpecification.IsDisabled();
             if (!product.IsBroken)
-              product.State = product.EnabledInTrustedStorage ? LicenseState.Activated : LicenseState.NotActivated;
+              product.State = product.EnabledInTrustedStorage ? LicenseState.Activated : LicenseState.Disabled;
             product.ParseProductID(productLicenseSpecification.GetProductId());
             product.ExpirationDate = expiryDate;
 
