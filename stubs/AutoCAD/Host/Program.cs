@@ -30,8 +30,18 @@ namespace AcadHost
 
             Assembly addIn = Assembly.LoadFrom(args[0]);
             output.WriteLine("Add-in loaded: " + addIn.GetName().Name);
+            // Types that cannot be loaded here (WPF windows under Mono) are left out.
+            Type[] types;
+            try
+            {
+                types = addIn.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                types = e.Types.Where(t => t != null).ToArray();
+            }
             var instances = new Dictionary<Type, object>();
-            foreach (Type type in addIn.GetTypes().Where(t => typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract))
+            foreach (Type type in types.Where(t => typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract))
             {
                 output.WriteLine("Initialize: " + type.FullName);
                 Run(() =>
@@ -45,7 +55,7 @@ namespace AcadHost
             Run(() => Application.DocumentManager.MdiActiveDocument = document);
             output.WriteLine("Document became current: " + document.Name);
 
-            var commands = addIn.GetTypes().SelectMany(t => t.GetMethods())
+            var commands = types.SelectMany(t => t.GetMethods())
                 .SelectMany(m => m.GetCustomAttributes<CommandMethodAttribute>().Select(a => new { a.GlobalName, Method = m }))
                 .ToList();
             string line;
