@@ -34,8 +34,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
             }
         }
 
-        public int Count => documents.Count;
-
         /// <summary>Opens a new drawing of the given name and makes it current.</summary>
         public Document Add(string name)
         {
