@@ -223,7 +223,7 @@ namespace LicenseManagementUtility.Utils
         /// <summary>
         /// Get license setup from trusted storage.
         /// </summary>
-        public void TrustedStorageContents(ObservableCollection<StandAloneProduct> standAloneProducts, ObservableCollection<NetworkProduct> networkProducts, List<Product> allLocalProducts, bool getAll)
+        public void TrustedStorageContents(ObservableCollection<StandAloneProduct> standAloneProducts, ObservableCollection<NetworkProduct> networkProducts, List<Product> allLocalProducts, bool getAll = false)
         {
           // Fills the given collections from local trusted storage. The two observable collections
           // must not be null, but allLocalProducts may be. getAll also admits expired, disabled
@@ -231,7 +231,7 @@ namespace LicenseManagementUtility.Utils
           LMULog.LMULogger.Debug("TrustedStorageContents");
 
           System.Text.StringBuilder sb;
-          LicenseSpecification ls = GetLicenseSpecificationsW(false);
+          LicenseSpecification ls = GetLicenseSpecificationsW(getAll);
           uint numberOfProducts = ls.GetNumberProducts();
           sb = new System.Text.StringBuilder();
           for (int i = 0; i < numberOfProducts; i++)

@@ -233,7 +233,7 @@ namespace LicenseManagementUtility.ViewModels
                 {
                     ActivateActionEnabled = false;
                     ReturnActionEnabled = false;
-                    removeActionEnabled = false;
+                    RemoveActionEnabled = false;
                 }
             }
         }
@@ -282,7 +282,7 @@ namespace LicenseManagementUtility.ViewModels
                 else
                 {
                     BorrowActionEnabled = false;
-                    returnBorrowedActionEnabled = false;
+                    ReturnBorrowedActionEnabled = false;
                 }
             }
         }
@@ -1022,7 +1022,7 @@ namespace LicenseManagementUtility.ViewModels
 
             if (Utils.Utils.RunningOnVirtualMachine())
             {
-                LMULog.LMULogger.Error(string.Format(LicenseManagementUtility.Properties.Resources.StandAloneLicensesDoesNotWorkInVirtualMachine + "License {0} Activation ID: {1}.", SelectedStandAloneProduct.ActivationID, this.SelectedStandAloneProduct.Name));
+                LMULog.LMULogger.Error(string.Format(LicenseManagementUtility.Properties.Resources.StandAloneLicensesDoesNotWorkInVirtualMachine + "License {0} Activation ID: {1}.", this.SelectedStandAloneProduct.Name, SelectedStandAloneProduct.ActivationID));
                 ShowLMUErrorWindow(LicenseManagementUtility.Properties.Resources.StandAloneLicensesDoesNotWorkInVirtualMachine, string.Empty, licenseManagementView, true);
                 return;
             }
@@ -1949,7 +1949,7 @@ namespace LicenseManagementUtility.ViewModels
             var networkProducts = new ObservableCollection<NetworkProduct>();
 
             FlexnetUtility.Instance.TrustedStorageContents(standAloneProducts, networkProducts,
-                null, clean:true);
+                null, getAll: true);
 
             // for all network licenses
             foreach (NetworkProduct np in networkProducts)
@@ -2018,7 +2018,7 @@ namespace LicenseManagementUtility.ViewModels
             var networkProducts = new ObservableCollection<NetworkProduct>();
 
             FlexnetUtility.Instance.TrustedStorageContents(standAloneProducts, networkProducts,
-                null, clean: true);
+                null, getAll: true);
 
             // find all disabled licenses
             foreach (StandAloneProduct disabledProd in standAloneProducts)
@@ -2277,14 +2277,15 @@ namespace LicenseManagementUtility.ViewModels
             string tempPath = System.IO.Path.GetTempPath();
             string filename = "ErrorReport_" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt";
 
-            string report = "License: " + this.productWithErrors.Name + " " + this.productWithErrors.ActivationID + Environment.NewLine;
-            report += productWithErrors.Messages;
-            report += this.MakeErrorReport();
             if (productWithErrors == null)
             {
                 LMULog.LMULogger.Error("SendErrorToSupportExecute called but none product has errors");
                 return;
             }
+
+            string report = "License: " + this.productWithErrors.Name + " " + this.productWithErrors.ActivationID + Environment.NewLine;
+            report += productWithErrors.Messages;
+            report += this.MakeErrorReport();
 
             var saveError = string.Empty;
             if (!this.SaveToFile(tempPath + filename.Replace(':', '_'), report, ref saveError))
