@@ -116,7 +116,7 @@ namespace MagiCloudController.Utils.QPD
 {
     /// <summary>
     /// Writes products as a product-database stream that Qbase.CQbaseFile reads: one line each,
-    /// class ID, product ID and the numbered attributes, separated by tabs.
+    /// class ID, product ID, variant ID and the numbered attributes, separated by tabs.
     /// </summary>
     public static class QpdWriter
     {
@@ -125,7 +125,7 @@ namespace MagiCloudController.Utils.QPD
         {
             var text = new StringBuilder();
             foreach (string[] p in products)
-                text.Append(p[2]).Append('\t').Append(p[4])
+                text.Append(p[2]).Append('\t').Append(p[4]).Append('\t').Append(p[5])
                     .Append(string.Concat(p.Skip(6).Where(a => char.IsDigit(a[0])).Select(a => "\t" + a))).Append('\n');
             return new MemoryStream(Encoding.UTF8.GetBytes(text.ToString()));
         }

@@ -97,8 +97,8 @@ namespace MagiQpd
 namespace Qbase
 {
     /// <summary>
-    /// Reads a product-database stream: one record a line, "class ID, product ID, attribute
-    /// ID=value..." separated by tabs. A struct attribute holds its field values in field order,
+    /// Reads a product-database stream: one record a line, "class ID, product ID, variant
+    /// ID, attribute ID=value..." separated by tabs. A struct attribute holds its field values in field order,
     /// separated by spaces; an array holds its elements separated by ";".
     /// </summary>
     public class CQbaseFile
@@ -125,7 +125,7 @@ namespace Qbase
         public object getStruct(int attributeId, Type type)
         {
             string prefix = attributeId + "=";
-            string value = current.Skip(2).FirstOrDefault(a => a.StartsWith(prefix))?.Substring(prefix.Length);
+            string value = current.Skip(3).FirstOrDefault(a => a.StartsWith(prefix))?.Substring(prefix.Length);
             if (value == null || type == typeof(string))
                 return value;
             if (!type.IsArray)

@@ -40,6 +40,7 @@ namespace AcadHost
             {
                 types = e.Types.Where(t => t != null).ToArray();
             }
+            types = types.Where(Loads).ToArray();
             var instances = new Dictionary<Type, object>();
             foreach (Type type in types.Where(t => typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract))
             {
@@ -56,7 +57,7 @@ namespace AcadHost
             output.WriteLine("Document became current: " + document.Name);
 
             var commands = types.SelectMany(t => t.GetMethods())
-                .SelectMany(m => m.GetCustomAttributes<CommandMethodAttribute>().Select(a => new { a.GlobalName, Method = m }))
+                .SelectMany(m => CommandsOf(m).Select(a => new { a.GlobalName, Method = m }))
                 .ToList();
             string line;
             while ((line = Application.Input.ReadLine()) != null)
@@ -81,6 +82,31 @@ namespace AcadHost
                 });
             }
             return 0;
+        }
+
+        private static bool Loads(Type type)
+        {
+            try
+            {
+                return typeof(IExtensionApplication).IsAssignableFrom(type) || true;
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>None for a method whose parameters need an assembly missing here (WPF under Mono).</summary>
+        private static IEnumerable<CommandMethodAttribute> CommandsOf(MethodInfo method)
+        {
+            try
+            {
+                return method.GetCustomAttributes<CommandMethodAttribute>().ToList();
+            }
+            catch (FileNotFoundException)
+            {
+                return new CommandMethodAttribute[0];
+            }
         }
 
         private static void Run(Action action)

@@ -22,6 +22,8 @@ namespace MagiCloud.Connect.AutoCAD
 		/// </summary>
 		public AutoCADButton ActiveButton { get; set; }
 
+		public override Button CurrentButton => ActiveButton;
+
 		/// <summary>
 		/// XRecord key for MagiCloudController Settings.
 		/// </summary>

@@ -20,6 +20,26 @@ namespace MagiCloud.Connect.AutoCAD
         }
 
         /// <summary>
+        /// Adds the panel to the tabs, with one button per button setting; a button sends its
+        /// command with its product class.
+        /// </summary>
+        public void CreateRibbon()
+        {
+            CreateRibbonTab();
+            RibbonPanel panel = CreateRibbonPanel();
+            foreach (AutoCADButton button in settings.Buttons)
+            {
+                panel.Source.Items.Add(new RibbonButton
+                {
+                    Name = button.ClassName,
+                    Text = button.Text,
+                    CommandParameter = button.Command + " " + button.ClassName,
+                    CommandHandler = new AutoCADCommandHandler()
+                });
+            }
+        }
+
+        /// <summary>
         /// An existing tab with the same title is reused, so tabs are not duplicated. The active
         /// tab is saved first so it can be restored later.
         /// </summary>

@@ -11,8 +11,9 @@ using System.Windows.Media.Media3D;
 namespace Magiloud.Connect.AutoCAD.Utils
 {
     /// <summary>
-    /// Result of a selection run: completed, cancelled by the user, or failed.
+    /// Result of a selection run (see ACADUtils.SelectObjects): nothing went wrong, cancelled by
+    /// the user, or the selection is done.
     /// </summary>
-    public enum SelectObjectsRetVal { OK, Cancelled, Error };
+    public enum SelectObjectsRetVal { Nothing, Cancel, Selected };
 
 }
