@@ -151,8 +151,8 @@ namespace Autodesk.AutoCAD.EditorInput
             string name = Convert.ToString(parameter[0]);
             MethodInfo method = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
                 .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
-                .SelectMany(t => t.GetMethods())
-                .FirstOrDefault(m => IsCommand(m, name));
+                .SelectMany(CommandMethods)
+                .FirstOrDefault(m => m.GetCustomAttributes<CommandMethodAttribute>().Any(c => string.Equals(c.GlobalName, name, StringComparison.OrdinalIgnoreCase)));
             if (method == null)
                 throw new InvalidOperationException("Unknown command \"" + name + "\".");
             ApplicationServices.Application.Output.WriteLine("Command: " + name);
@@ -167,16 +167,16 @@ namespace Autodesk.AutoCAD.EditorInput
             }
         }
 
-        /// <summary>A method whose parameters need an assembly missing here (WPF under Mono) is none.</summary>
-        private static bool IsCommand(MethodInfo method, string name)
+        /// <summary>None for a type whose methods need an assembly missing here (WPF under Mono).</summary>
+        private static IEnumerable<MethodInfo> CommandMethods(Type type)
         {
             try
             {
-                return method.GetCustomAttributes<CommandMethodAttribute>().Any(c => string.Equals(c.GlobalName, name, StringComparison.OrdinalIgnoreCase));
+                return type.GetMethods().Where(m => m.IsDefined(typeof(CommandMethodAttribute), false)).ToList();
             }
-            catch (FileNotFoundException)
+            catch (Exception e) when (e is FileNotFoundException || e is TypeLoadException)
             {
-                return false;
+                return new MethodInfo[0];
             }
         }
 
@@ -190,7 +190,7 @@ namespace Autodesk.AutoCAD.EditorInput
 
         private static string Read(string message)
         {
-            ApplicationServices.Application.Output.Write(message);
+            ApplicationServices.Application.Output.Write(message.TrimEnd() + " ");
             string line = ApplicationServices.Application.Input.ReadLine();
             ApplicationServices.Application.Output.WriteLine(line ?? "");
             return line == null || line.Trim() == "ESC" ? null : line.Trim();

@@ -103,7 +103,7 @@ namespace AcadHost
             {
                 return method.GetCustomAttributes<CommandMethodAttribute>().ToList();
             }
-            catch (FileNotFoundException)
+            catch (Exception e) when (e is FileNotFoundException || e is TypeLoadException)
             {
                 return new CommandMethodAttribute[0];
             }
