@@ -70,7 +70,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// </summary>
         public ResultBuffer XData
         {
-            get { return xData.Count == 0 ? null : new ResultBuffer(xData.SelectMany(v => v).ToArray()); }
             set
             {
                 TypedValue[] items = value.AsArray();
@@ -175,14 +174,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public const string ModelSpace = "*Model_Space";
 
-        private readonly List<ObjectId> entities = new List<ObjectId>();
-
-        public ObjectId AppendEntity(Entity entity)
-        {
-            ObjectId id = Database.Add(entity);
-            entities.Add(id);
-            return id;
-        }
+        public ObjectId AppendEntity(Entity entity) => Database.Add(entity);
     }
 
     public static class SymbolUtilityServices
