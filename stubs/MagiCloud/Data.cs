@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Text;
 using MagiCloudController.Interfaces;
 using MagiQpd;
@@ -29,7 +30,15 @@ namespace MagiCloudController.Data
         public string ProductID { get; set; }
         public string VariantID { get; set; }
         /// <summary>The product database of the product (see MagiCloudController.Utils.QPD.QpdWriter).</summary>
+        [IgnoreDataMember]
         public MemoryStream QpdStream { get; set; }
+
+        /// <summary>The product database as bytes, the form in which the product data is serialized.</summary>
+        public byte[] Qpd
+        {
+            get { return QpdStream?.ToArray(); }
+            set { QpdStream = value == null ? null : new MemoryStream(value); }
+        }
         public List<ProductModification> Modifications { get; set; } = new List<ProductModification>();
     }
 
