@@ -8,8 +8,10 @@ if ! command -v mono >/dev/null; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete
 fi
 export MONO_IOMAP=all
+rm -f test-output.txt test-summary.txt
 dotnet build Project.sln -c Release -nologo -v q
-runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
+packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
+runner="$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 set +e
 mono "$runner" tests/bin/Release/net48/Tests.dll -noappdomain -noshadow | tee test-output.txt
 status=${PIPESTATUS[0]}
