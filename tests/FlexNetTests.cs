@@ -52,11 +52,13 @@ namespace Tests
             Assert.Equal(CommonLibrary.GetDescriptionForEnum(ActivationErrors.notInTrustedStorage), utility.GetLastError().ErrorMessage);
 
             Assert.Throws<ProcessResponseException>(() => utility.ProcessActivationResponse("<Response/>"));
+            Assert.Throws<SendRequestException>(() => utility.Repair("ACT-1", "http://localhost:8080"));
         }
 
         [Fact]
         public void ActivationRequestHoldsTheActivationId()
         {
+            FlexnetUtility.Instance.ExpirationDate = DateTime.Now;
             string request = FlexnetUtility.Instance.GenerateActivationRequest("ACT-<42>");
 
             Assert.Equal("ACT-<42>", XDocument.Parse(request).Root.Element("EntitlementId").Value);
@@ -64,10 +66,11 @@ namespace Tests
         }
 
         [Fact]
-        public void BorrowWithAReturnDateInThePastIsRefused()
+        public void BorrowIsRefusedAndAReturnDateInThePastIsNotSent()
         {
             var server = new NetworkServer { ServerName = "localhost", Port = 27000 };
 
+            Assert.Throws<SendRequestException>(() => FlexnetUtility.Instance.BorrowNetworkProduct("ACT-1", DateTime.Now, server));
             Assert.Throws<ReturnDateException>(() =>
                 FlexnetUtility.Instance.BorrowNetworkProduct("ACT-1", DateTime.Now.AddDays(-1), server));
         }

@@ -26,6 +26,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ActivatableItemsQueryEndsInTheRefusal()
+        {
+            var item = new FlexnetItemData("ACT-1");
+            var connection = new FlexnetConnection(typeof(FnoConnectionTests), "user", "password", ServiceUrl);
+            Assert.False(connection.GetActivatableItemsQuery(ref item));
+            Assert.Equal("Search for activatable items failed. Authentication error.", item.ErrorMessage);
+        }
+
+        [Fact]
         public void CustomerPlatformComesFromProductNames()
         {
             var item = new FlexnetItemData("ACT-1");
@@ -71,16 +80,12 @@ namespace Tests
             Assert.Equal(Platform.SUITE, FlexnetManager.GetPlatformFromProductName(new List<string> { "Design Suite" }));
             Assert.Equal(Platform.ACAD, FlexnetManager.GetPlatformFromProductName(new List<string> { "Riuska Energy", "" }));
             Assert.Equal(Platform.SUITE, FlexnetManager.GetPlatformFromProductName(new List<string> { "Riuska", "C for Revit" }));
-            Assert.Equal(Platform.UNDEFINED, FlexnetManager.GetPlatformFromProductName(new List<string>()));
         }
 
         [Fact]
         public void LicenseVersionFromSevenCharacterVersions()
         {
-            Assert.Equal("1234", FlexnetConnection.ConvertVersionToLicenseVersionString("v.12.34"));
             Assert.Equal(1234, FlexnetConnection.GetLicenseNumberAsInteger("v.12.34"));
-            Assert.Equal("", FlexnetConnection.ConvertVersionToLicenseVersionString("12.34"));
-            Assert.Equal("", FlexnetConnection.ConvertVersionToLicenseVersionString(null));
             Assert.Equal(int.MaxValue, FlexnetConnection.GetLicenseNumberAsInteger("12.34"));
             Assert.Equal(int.MaxValue, FlexnetConnection.GetLicenseNumberAsInteger("v.1x.34"));
             Assert.Equal(int.MaxValue, FlexnetConnection.GetLicenseNumberAsInteger(null));

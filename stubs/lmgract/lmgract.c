@@ -1,6 +1,6 @@
 /*
  * Stand-in for the native FlexNet licensing client library (lmgract.dll), built here as
- * liblmgract.so. Only the functions that the FlexNet wrapper of part 004 imports are here.
+ * liblmgract.so. Only the functions that the FlexNet wrapper of part 004 calls are here.
  * It does the client's own work: it keeps what is set on its handle and request objects, builds
  * the request XML from those values and gives its version and its last error. All that needs a
  * licence server is refused, as a licence server refuses it: sending an activation, return or
@@ -341,19 +341,7 @@ int FNP_checkin(const char *feature)
     return fnpFail(FNP_FAILED, "Feature %s is not checked out.", feature);
 }
 
-int FNP_heartbeat(void)
-{
-    if (!jobReady) return fnpFail(FNP_JOB_NULL, "No job has been created.%s", NULL);
-    return fnpFail(FNP_FAILED, "No licence server to reach.%s", NULL);
-}
-
 const char *FNP_errstring(void) { return fnpError; }
-
-int FNP_perror(const char *prefix)
-{
-    fprintf(stderr, "%s: %s\n", prefix ? prefix : "", fnpError);
-    return FNP_SUCCESS;
-}
 
 int FNP_FreeJob(void) { jobReady = 0; return FNP_SUCCESS; }
 int FNP_CleanupHandle(void) { handleReady = 0; return FNP_SUCCESS; }
