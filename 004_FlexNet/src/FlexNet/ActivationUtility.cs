@@ -220,7 +220,7 @@ namespace FlexNet
         private string FindFulfillmentId()
         {
             string found = null;
-            using (LicenseSpecification specification = GetLicenseSpecificationsW(true))
+            using (LicenseSpecification specification = GetLicenseSpecificationsW(false))
             {
                 for (int i = 0; i < specification.GetNumberProducts(); i++)
                 {
@@ -239,11 +239,12 @@ namespace FlexNet
         }
 
         /// <summary>
-        /// Reads trusted storage: with all set every record, else only the enabled, trusted ones.
+        /// Reads trusted storage: with trustedOnly set only the enabled, trusted records, else every
+        /// record, disabled and broken ones included.
         /// </summary>
-        protected LicenseSpecification GetLicenseSpecificationsW(bool all)
+        protected LicenseSpecification GetLicenseSpecificationsW(bool trustedOnly)
         {
-            return new LicenseSpecification(OpenLibrary(), all);
+            return new LicenseSpecification(OpenLibrary(), !trustedOnly);
         }
 
         void IDisposable.Dispose()

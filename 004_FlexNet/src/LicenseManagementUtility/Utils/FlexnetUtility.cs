@@ -231,7 +231,7 @@ namespace LicenseManagementUtility.Utils
           LMULog.LMULogger.Debug("TrustedStorageContents");
 
           System.Text.StringBuilder sb;
-          LicenseSpecification ls = GetLicenseSpecificationsW(getAll);
+          LicenseSpecification ls = GetLicenseSpecificationsW(false);
           uint numberOfProducts = ls.GetNumberProducts();
           sb = new System.Text.StringBuilder();
           for (int i = 0; i < numberOfProducts; i++)
