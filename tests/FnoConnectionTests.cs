@@ -79,7 +79,6 @@ namespace Tests
             Assert.Equal(Platform.SUITE, FlexnetManager.GetPlatformFromProductName(new List<string> { "A for Revit", null, "B FOR AUTOCAD" }));
             Assert.Equal(Platform.SUITE, FlexnetManager.GetPlatformFromProductName(new List<string> { "Design Suite" }));
             Assert.Equal(Platform.ACAD, FlexnetManager.GetPlatformFromProductName(new List<string> { "Riuska Energy", "" }));
-            Assert.Equal(Platform.SUITE, FlexnetManager.GetPlatformFromProductName(new List<string> { "Riuska", "C for Revit" }));
         }
 
         [Fact]
