@@ -268,7 +268,10 @@ namespace Magiloud.Connect.AutoCAD.Utils
                     // Autocad does not allow strings longer than 32767 characters plus 2 characters for ()
                     // For longer strings we must break them with indexes and put them into more String XDatas            
                     int totalLength = 32768 - key.Length - 2 - 4; // 4 from "5:1="
-                    int numberOfElements = 1 + (stringValue.Length % totalLength == 0 ? stringValue.Length / totalLength : stringValue.Length / totalLength + 1);
+                    // The remainder test uses key.Length instead of stringValue.Length. For a
+                    // 70000 character value with a 32000 slot, 70000 / 32000 gives 2, so only 2
+                    // parts are added when the key length is not a multiple of the slot.
+                    int numberOfElements = 1 + (key.Length % totalLength == 0 ? stringValue.Length / totalLength : stringValue.Length / totalLength + 1);
 
                     for (int i = 1; i < numberOfElements; i++)
                     {
