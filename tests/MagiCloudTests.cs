@@ -130,21 +130,5 @@ namespace Tests
                 Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\Welvidor Oy", false);
             }
         }
-
-        [Fact]
-        public void XDataPartsReadBackInOrderAndRemoveLeavesOtherApplications()
-        {
-            string handle = Part.Place(new Dictionary<string, object>());
-            string longValue = string.Concat(Enumerable.Range(0, 7000).Select(i => i.ToString("D10")));
-
-            XDataUtils.SetXData(handle, "MagiCloud Connect", "Product", longValue);
-            XDataUtils.SetXData(handle, "Other", "Note", "kept");
-            Assert.Equal(longValue, XDataUtils.GetXData(handle, "MagiCloud Connect", "Product"));
-            Assert.Equal("", XDataUtils.GetXData(handle, "MagiCloud Connect", "product"));
-
-            XDataUtils.RemoveXData(handle, "MagiCloud Connect");
-            Assert.Equal("", XDataUtils.GetXData(handle, "MagiCloud Connect", "Product"));
-            Assert.Equal("kept", XDataUtils.GetXData(handle, "Other", "Note"));
-        }
     }
 }

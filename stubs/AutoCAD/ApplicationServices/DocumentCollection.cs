@@ -8,12 +8,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
     public class DocumentCollectionEventArgs : EventArgs
     {
-        public DocumentCollectionEventArgs(Document document)
-        {
-            Document = document;
-        }
-
-        public Document Document { get; }
     }
 
     public partial class DocumentCollection
@@ -30,7 +24,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
             set
             {
                 active = value;
-                DocumentBecameCurrent?.Invoke(this, new DocumentCollectionEventArgs(value));
+                DocumentBecameCurrent?.Invoke(this, new DocumentCollectionEventArgs());
             }
         }
 

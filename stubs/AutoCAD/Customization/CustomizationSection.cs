@@ -18,13 +18,11 @@ namespace Autodesk.AutoCAD.Customization
     {
         private readonly string file;
 
-        /// <summary>Reads a menu file; a missing file throws unless <paramref name="create"/> is set.</summary>
+        /// <summary>Reads a menu file; a missing file throws.</summary>
         public CustomizationSection(string menuFile, bool create)
         {
             file = menuFile;
             MenuGroup = new MenuGroup { Name = Path.GetFileNameWithoutExtension(menuFile.Replace('\\', '/')) };
-            if (create && !File.Exists(menuFile))
-                return;
             XElement root = XDocument.Load(menuFile).Root;
             XElement group = root.Element("MenuGroup");
             if (group != null)

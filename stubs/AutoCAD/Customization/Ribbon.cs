@@ -20,10 +20,7 @@ namespace Autodesk.AutoCAD.Customization
     {
         public RibbonTabSource(RibbonRoot root)
         {
-            Root = root;
         }
-
-        public RibbonRoot Root { get; }
 
         public string Name { get; set; }
 

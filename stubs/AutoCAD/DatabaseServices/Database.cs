@@ -10,7 +10,7 @@ using Autodesk.AutoCAD.Geometry;
 
 namespace Autodesk.AutoCAD.DatabaseServices
 {
-    public enum OpenMode { ForRead, ForWrite, ForNotify }
+    public enum OpenMode { ForRead, ForWrite }
 
     public struct Handle
     {
@@ -33,8 +33,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         internal DBObject Object { get; }
-
-        public static ObjectId Null => new ObjectId();
 
         public bool IsNull => Object == null;
 

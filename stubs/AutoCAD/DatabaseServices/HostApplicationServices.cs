@@ -4,7 +4,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 {
     public class HostApplicationServices
     {
-        public static HostApplicationServices Current { get; set; } = new HostApplicationServices();
+        public static HostApplicationServices Current { get; } = new HostApplicationServices();
 
         public string UserRegistryProductRootKey { get; set; } = @"Software\Autodesk\AutoCAD\StandIn";
 

@@ -88,7 +88,8 @@ namespace AcadHost
         {
             try
             {
-                return typeof(IExtensionApplication).IsAssignableFrom(type) || true;
+                typeof(IExtensionApplication).IsAssignableFrom(type);
+                return true;
             }
             catch (TypeLoadException)
             {

@@ -1,6 +1,5 @@
 // Stand-in for AutoCAD's SystemObjects and its dynamic linker. Native modules (.arx) cannot be
-// loaded here: the stand-in checks the file, records it as loaded and prints it.
-using System.Collections.Generic;
+// loaded here: the stand-in checks the file and prints it.
 using System.IO;
 using Autodesk.AutoCAD.ApplicationServices;
 
@@ -13,22 +12,13 @@ namespace Autodesk.AutoCAD.Runtime
 
     public class DynamicLinker
     {
-        private readonly List<string> modules = new List<string>();
-
         public bool LoadModule(string fileName, bool printIt, bool asCmd)
         {
             if (!File.Exists(fileName))
                 throw new FileNotFoundException("Cannot load module " + fileName + ".", fileName);
-            if (!modules.Contains(fileName))
-                modules.Add(fileName);
             if (printIt)
                 Application.Output.WriteLine("Module loaded: " + fileName);
             return true;
-        }
-
-        public string[] GetLoadedModules()
-        {
-            return modules.ToArray();
         }
     }
 }
