@@ -70,19 +70,30 @@ namespace Tests
         }
 
         [Fact]
-        public void DuctSelectionGivesSummedAirflowsAndPressuresAsJsonAndEscGivesNone()
+        public void AirHandlingUnitSelectionGetsSummedAirflowsAndPressuresOfTheDuctsAndEscGivesNone()
         {
             string supply1 = Duct("MAGIPathwaySegment", "1", 1, 120.4, 35.6);
             string supply1Again = Duct("MAGIPathwaySegment", "1", 1, 999, 999);
             string supply4 = Duct("MAGIPathwaySegment", "4", 1, 80, 20);
             string typedConnector = Duct("MAGIPathwayConnector", "5", 1, 999, 999);
             string extract = Duct("MAGIPathwaySegment", "2", 2, 150, 40);
+
+            Input("dAirHandlingUnit", supply1 + " " + supply1Again + " " + supply4, typedConnector + " " + extract, "");
+            MagiCloudController.SelectionTool.Input = new StringReader("\n");
+            TextWriter console = System.Console.Out;
+            var selectionTool = new StringWriter();
+            System.Console.SetOut(selectionTool);
+            try
+            {
+                MagiCloudConnectApp.InsertAirHandlingUnit();
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+            Assert.Contains("products of class dAirHandlingUnit for {\"Value\":{\"SupplyAirflow\":\"200\",\"SupplyPressureDrop\":\"56\",\"ExtractAirflow\":\"150\",\"ExtractPressureDrop\":\"40\"}}", selectionTool.ToString());
+
             string json;
-
-            Input(supply1 + " " + supply1Again + " " + supply4, typedConnector + " " + extract, "");
-            Assert.True(new InputData().GetAirFlowsAndPressuresFromDucts("Select ducts", out json));
-            Assert.Equal("{\"Value\":{\"SupplyAirflow\":\"200\",\"SupplyPressureDrop\":\"56\",\"ExtractAirflow\":\"150\",\"ExtractPressureDrop\":\"40\"}}", json);
-
             Input(supply1, "ESC");
             new InputData().GetAirFlowsAndPressuresFromDucts("Select ducts", out json);
             Assert.Equal("", json);
