@@ -6,6 +6,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Xml.Linq;
 using FlexNet;
+using FnoLineItemData;
+using FnoLineItemInfoService;
 using LicenseManagementUtility.Models;
 using LicenseManagementUtility.Utils;
 using Xunit;
@@ -20,6 +22,25 @@ namespace Tests
         {
             return "\nProductId: " + productId + "\nEntitlementId: " + activationId + "\nFulfillmentId: FR-" + activationId +
                    "\nFulfillmentType: servedActivation\nExpiration: " + expiration + "\nTrustFlags: fullyTrusted\nDisabled: " + disabled + "\n";
+        }
+
+        private static LicenseState StateOfAddedActivationId(FnoLineItem lineItem)
+        {
+            var product = new StandAloneProduct { ActivationID = "AID-1" };
+            lineItem.LineItemExists = true;
+            Assert.True(Utils.AppendFNODataToProduct(lineItem, ref product, new List<Product>()));
+            return product.State;
+        }
+
+        [Fact]
+        public void AddedActivationIdTakesTheStateOfTheLineItemThatPart002Gives()
+        {
+            Assert.Equal(LicenseState.Disabled, StateOfAddedActivationId(new FnoLineItem { ProductState = ProductState.DISABLED }));
+            Assert.Equal(LicenseState.DeployedActivatable, StateOfAddedActivationId(new FnoLineItem
+            {
+                ProductState = ProductState.ENABLED, Activatable = true, NumberOfCopies = 2, RemainingCopies = 2
+            }));
+            Assert.Equal(LicenseState.ObsoleteUpgradeable, StateOfAddedActivationId(new FnoLineItem { ProductState = ProductState.OBSOLETE, HasUpgrade = true }));
         }
 
         [Fact]

@@ -139,6 +139,7 @@ namespace LicenseManagementUtility.Utils
                     return data.HasUpgrade ? LicenseState.ObsoleteUpgradeable : LicenseState.Obsolete;
                 case ProductState.DEPLOYED:
                 case ProductState.ACTIVE:
+                case ProductState.ENABLED:
                     if (expired)
                         return activatedHere ? LicenseState.Expired : LicenseState.ActivatedElsewhereExpired;
                     if (activatedHere)
@@ -146,6 +147,7 @@ namespace LicenseManagementUtility.Utils
                     return data.Activatable ? LicenseState.DeployedActivatable : LicenseState.ActivatedElsewhere;
                 case ProductState.INACTIVE:
                 case ProductState.ON_HOLD:
+                case ProductState.DISABLED:
                     return LicenseState.Disabled;
                 default:
                     return LicenseState.Unidentified;
