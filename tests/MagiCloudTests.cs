@@ -70,7 +70,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AirHandlingUnitSelectionGetsSummedAirflowsAndPressuresOfTheDuctsAndEscGivesNone()
+        public void AirHandlingUnitSelectionGetsSummedAirflowsAndPressuresOfTheDuctsPlacesTheChosenUnitAndEscGivesNone()
         {
             string supply1 = Duct("MAGIPathwaySegment", "1", 1, 120.4, 35.6);
             string supply1Again = Duct("MAGIPathwaySegment", "1", 1, 999, 999);
@@ -79,7 +79,7 @@ namespace Tests
             string extract = Duct("MAGIPathwaySegment", "2", 2, 150, 40);
 
             Input("dAirHandlingUnit", supply1 + " " + supply1Again + " " + supply4, typedConnector + " " + extract, "");
-            MagiCloudController.SelectionTool.Input = new StringReader("\n");
+            MagiCloudController.SelectionTool.Input = new StringReader("AHU-10\n");
             TextWriter console = System.Console.Out;
             var selectionTool = new StringWriter();
             System.Console.SetOut(selectionTool);
@@ -92,6 +92,8 @@ namespace Tests
                 System.Console.SetOut(console);
             }
             Assert.Contains("products of class dAirHandlingUnit for {\"Value\":{\"SupplyAirflow\":\"200\",\"SupplyPressureDrop\":\"56\",\"ExtractAirflow\":\"150\",\"ExtractPressureDrop\":\"40\"}}", selectionTool.ToString());
+            string unit = Regex.Match(output.ToString(), "dAirHandlingUnit AHU-10 placed as part (\\w+)").Groups[1].Value;
+            Assert.Equal("AHU-10", MagiComUtils.GetMagiComUtilsInstance().GetPartAttribute<string>(unit, "/Part/Product/ID"));
 
             string json;
             Input(supply1, "ESC");

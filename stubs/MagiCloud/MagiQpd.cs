@@ -18,7 +18,6 @@ namespace MagiQpdSrv
         MagiQpd_discipline_duct_fitting,
         MagiQpd_discipline_flexible_hose,
         MagiQpd_discipline_air_terminal,
-        MagiQpd_discipline_air_handling,
         MagiQpd_discipline_electric_cable,
         MagiQpd_discipline_conduit,
         MagiQpd_discipline_cable_ladder,
@@ -44,16 +43,13 @@ namespace MagiQpdSrv
         {
             switch (partClass)
             {
-                case partClassId.MagiQpd_partclass_silencer:
-                case partClassId.MagiQpd_partclass_damper:
-                case partClassId.MagiQpd_partclass_air_distribution_box:
-                    return disciplineId.MagiQpd_discipline_duct_fitting;
                 case partClassId.MagiQpd_partclass_kitchen_hood:
                     return disciplineId.MagiQpd_discipline_air_terminal;
                 case partClassId.MagiQpd_partclass_cable_ladder:
                     return disciplineId.MagiQpd_discipline_cable_ladder;
                 default:
-                    return disciplineId.MagiQpd_discipline_air_handling;
+                    // Silencers, dampers, air distribution boxes and air handling units.
+                    return disciplineId.MagiQpd_discipline_duct_fitting;
             }
         }
     }

@@ -1,13 +1,16 @@
 // Stand-in for the AutoCAD program (a CAD system is not rebuilt): a console host that opens a
 // drawing, loads one add-in assembly, creates its IExtensionApplication and calls Initialize, then
 // runs each command name read from its input through the editor (the matching [CommandMethod]). Editor
-// prompts read the next input lines through Application.Input. It prints what it does.
+// prompts read the next input lines through Application.Input. A line "RIBBON <text>" presses the
+// ribbon button with that text, as a click does; what the button sends is read next, as if typed.
+// It prints what it does.
 //   mono AcadHost.exe <add-in.dll> < commands.txt
 using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using Autodesk.AutoCAD.Runtime;
+using Autodesk.Windows;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 
 namespace AcadHost
@@ -52,10 +55,22 @@ namespace AcadHost
             while ((line = Application.Input.ReadLine()) != null)
             {
                 string name = line.Trim();
-                if (name.Length > 0)
+                if (name.StartsWith("RIBBON "))
+                    Run(() => Press(name.Substring("RIBBON ".Length).Trim()));
+                else if (name.Length > 0)
                     Run(() => document.Editor.Command(name));
             }
             return 0;
+        }
+
+        private static void Press(string text)
+        {
+            RibbonButton button = ComponentManager.Ribbon.Tabs.SelectMany(t => t.Panels).SelectMany(p => p.Source.Items)
+                .OfType<RibbonButton>().FirstOrDefault(b => b.Text == text);
+            if (button == null)
+                Application.Output.WriteLine("Ribbon: no button " + text);
+            else if (button.CommandHandler.CanExecute(button))
+                button.CommandHandler.Execute(button);
         }
 
         private static bool IsExtensionApplication(Type type)

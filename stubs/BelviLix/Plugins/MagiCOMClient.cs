@@ -10,6 +10,7 @@ using System.Windows.Media.Media3D;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
+using BelviLix.Plugins.MagiDefines;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace BelviLix.Plugins.MagiCOMClient
@@ -210,10 +211,34 @@ namespace BelviLix.Plugins.MagiCOMClient
     /// <summary>
     /// BelviLix's install commands: they ask for the product database file, the product class and
     /// the product (or variant) ID, and place the product as a part with the connection points of
-    /// the database.
+    /// the database. Its duct command draws a duct part of a system with its sizing values.
     /// </summary>
     public static class InstallCommands
     {
+        /// <summary>A connector drawn here is an untyped fitting.</summary>
+        [CommandMethod("-MAGIDUCT")]
+        public static void DrawDuct()
+        {
+            Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
+            string kind = ed.GetString("Duct class (segment or connector): ").StringResult;
+            string systemId = ed.GetString("System ID: ").StringResult;
+            string systemType = ed.GetString("System type (supply or extract): ").StringResult;
+            double flow = double.Parse(ed.GetString("Sizing airflow (l/s): ").StringResult, CultureInfo.InvariantCulture);
+            double pressureDrop = double.Parse(ed.GetString("Pressure drop (Pa): ").StringResult, CultureInfo.InvariantCulture);
+            var attributes = new Dictionary<string, object>
+            {
+                { "/Part/Class/Name", kind == "segment" ? "MAGIPathwaySegment" : kind == "connector" ? "MAGIPathwayConnector"
+                    : throw new InvalidOperationException("A duct is a segment or a connector, not " + kind + ".") },
+                { "/Part/System/ID", systemId },
+                { "/Part/System/Type/ID", systemType == "supply" ? EWA_SystemType.EWA_SystemTypeSupplyAir : systemType == "extract"
+                    ? EWA_SystemType.EWA_SystemTypeExhaustAir : throw new InvalidOperationException("A system type is supply or extract, not " + systemType + ".") },
+                { "/Part/qv_SizingFlow/ls", flow }, { "/Part/p_SizingFlow/Pa", pressureDrop }
+            };
+            if (kind == "connector")
+                attributes["/Part/Type"] = "EWAPART_UNTYPEDFITTING";
+            ed.WriteMessage("BelviLix: " + attributes["/Part/Class/Name"] + " placed as part " + Part.Place(attributes) + Environment.NewLine);
+        }
+
         [CommandMethod("-MAGIINSTALLNEWPRODUCT")]
         public static void InstallVentilationProduct() => Install();
 
