@@ -1,5 +1,5 @@
 using System.IO;
-using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
 using FnoLineItemData;
 using FnoLineItemInfoService;
@@ -13,6 +13,7 @@ namespace Tests
         public void ActivationServerTextTrimsPartsAndKeepsEmptyOnes()
         {
             Assert.Equal("A,,B", new ActivationServer(" A ", null, "B").ToString());
+            Assert.Equal("Server: A,,B", $"Server: {new ActivationServer(" A ", null, "B")}");
         }
 
         [Fact]
@@ -43,9 +44,10 @@ namespace Tests
             var back = (ActivationServer)serializer.Deserialize(new StringReader(writer.ToString()));
             Assert.True(server.Equals(back));
 
-            var info = new SerializationInfo(typeof(ActivationServer), new FormatterConverter());
-            server.GetObjectData(info, new StreamingContext());
-            Assert.Equal("http://b", info.GetString("FnoLineItemDataServerUrl"));
+            var stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, server);
+            stream.Position = 0;
+            Assert.True(server.Equals((ActivationServer)new BinaryFormatter().Deserialize(stream)));
         }
 
         [Fact]

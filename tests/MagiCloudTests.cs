@@ -54,6 +54,10 @@ namespace Tests
             RibbonButton button = ComponentManager.Ribbon.Tabs.First(t => t.Title == "MagiCloud").Panels.First(p => p.Source.Title == "MagiCloud Connect")
                 .Source.Items.OfType<RibbonButton>().First(b => b.Text == "Silencer");
             Input();
+            var drawing = Application.DocumentManager.MdiActiveDocument;
+            Application.DocumentManager.MdiActiveDocument = null;
+            button.CommandHandler.Execute(button);
+            Application.DocumentManager.MdiActiveDocument = drawing;
             button.CommandHandler.Execute(button);
             Assert.Equal("MCINSERTPRODUCT", Application.Input.ReadLine());
             MagiCloudController.SelectionTool.Input = new StringReader("SIL-160\n");
@@ -102,7 +106,7 @@ namespace Tests
         }
 
         [Fact]
-        public void XrecordReadsBackAlsoWhenLongerThanOnePart()
+        public void XDataAndXrecordReadBackAlsoWhenLongerThanOnePartAndXDataFailuresReachTheCaller()
         {
             string handle = Part.Place(new Dictionary<string, object>());
             string key = MagiCloudConnectApp.Settings.XRecordKey;
@@ -113,6 +117,13 @@ namespace Tests
             XDataUtils.SetXrecord(handle, "MagiCloud Connect", key, longValue);
             Assert.Equal(longValue, XDataUtils.GetXrecord(handle, "MagiCloud Connect", key));
             Assert.Null(XDataUtils.GetXrecord(handle, "MagiCloud Connect", "OtherKey"));
+
+            XDataUtils.SetXData(handle, "MagiCloud Connect", "Hood", longValue.Substring(0, 600));
+            Assert.Equal(longValue.Substring(0, 600), XDataUtils.GetXData(handle, "MagiCloud Connect", "Hood"));
+            XDataUtils.RemoveXData(handle, "MagiCloud Connect");
+            Assert.Equal("", XDataUtils.GetXData(handle, "MagiCloud Connect", "Hood"));
+            Assert.ThrowsAny<System.Exception>(() => XDataUtils.SetXData("FFFFFF", "MagiCloud Connect", "Hood", "KH1"));
+            Assert.ThrowsAny<System.Exception>(() => XDataUtils.RemoveXData("FFFFFF", "MagiCloud Connect"));
         }
 
         [Fact]

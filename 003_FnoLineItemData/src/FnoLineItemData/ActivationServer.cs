@@ -26,6 +26,16 @@ namespace FnoLineItemData
             FnoLineItemDataServerUrl = fnoLineItemDataServiceUrls;
         }
 
+        /// <summary>Deserialization constructor.</summary>
+        /// <param name="info">The <see cref="T:System.Runtime.Serialization.SerializationInfo"/> that holds the serialized data.</param>
+        /// <param name="context">The source (see <see cref="T:System.Runtime.Serialization.StreamingContext"/>) of this deserialization.</param>
+        protected ActivationServer(SerializationInfo info, StreamingContext context)
+        {
+            ActivationServerName = info.GetString("ActivationServerName");
+            ActivationServerUrl = info.GetString("ActivationServerUrl");
+            FnoLineItemDataServerUrl = info.GetString("FnoLineItemDataServerUrl");
+        }
+
         /// <summary>Activation server name.</summary>
         public string ActivationServerName
         {
@@ -49,7 +59,7 @@ namespace FnoLineItemData
 
         /// <summary>Returns a string that represents the current object.</summary>
         /// <returns>A string that represents the current object.</returns>
-        public string ToString()
+        public override string ToString()
         {
             // Each part is trimmed and a null or empty part becomes an empty string, so the result
             // always has exactly two commas; for example a name of " A " with a null URL and a
@@ -64,8 +74,7 @@ namespace FnoLineItemData
         /// <param name="context">The destination (see <see cref="T:System.Runtime.Serialization.StreamingContext"/>) for this serialization.</param>
         public void GetObjectData(SerializationInfo info, StreamingContext context)
         {
-            // These key names must match whatever reads the values back; the class shows no
-            // deserialization constructor, so renaming a key only changes the written data.
+            // These key names must match those that the deserialization constructor reads back.
             info.AddValue("ActivationServerName", ActivationServerName);
             info.AddValue("ActivationServerUrl", ActivationServerUrl);
             info.AddValue("FnoLineItemDataServerUrl", FnoLineItemDataServerUrl);

@@ -57,14 +57,22 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 ExtensionDictionary = Database.Add(new DBDictionary());
         }
 
+        /// <summary>Open for write in a running transaction.</summary>
+        internal bool OpenForWrite { get; set; }
+
+        /// <summary>An object that its transaction already opened for write throws.</summary>
         public void UpgradeOpen()
         {
+            if (OpenForWrite)
+                throw new InvalidOperationException("eWasOpenForWrite");
+            OpenForWrite = true;
         }
 
         /// <summary>
         /// Setting it replaces the XData of each application the buffer names (code 1001 starts an
         /// application's items); an application named without items loses its XData. Each
-        /// application must be registered in the RegApp table.
+        /// application must be registered in the RegApp table, and a string (code 1000) holds at
+        /// most 255 characters.
         /// </summary>
         public ResultBuffer XData
         {
@@ -78,7 +86,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
                         throw new InvalidOperationException("eRegappIdNotFound: " + items[start].Value);
                     int end = start + 1;
                     while (end < items.Length && items[end].TypeCode != 1001)
+                    {
+                        if (items[end].TypeCode == 1000 && ((string)items[end].Value).Length > 255)
+                            throw new InvalidOperationException("eInvalidInput: XData string longer than 255 characters");
                         end++;
+                    }
                     xData.RemoveAll(v => (string)v[0].Value == app);
                     if (end > start + 1)
                         xData.Add(items.Skip(start).Take(end - start).ToArray());
@@ -226,14 +238,19 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Transaction StartTransaction() => new Transaction();
     }
 
+    /// <summary>Objects opened for write stay so until the transaction ends.</summary>
     public class Transaction : IDisposable
     {
+        private readonly List<DBObject> opened = new List<DBObject>();
+
         public DBObject GetObject(ObjectId id, OpenMode mode) => GetObject(id, mode, false);
 
         public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased)
         {
             if (id.IsNull)
                 throw new ArgumentNullException(nameof(id), "eNullObjectId");
+            opened.Add(id.Object);
+            id.Object.OpenForWrite |= mode == OpenMode.ForWrite;
             return id.Object;
         }
 
@@ -251,6 +268,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public void Dispose()
         {
+            opened.ForEach(o => o.OpenForWrite = false);
         }
     }
 

@@ -36,7 +36,8 @@ namespace MagiCloud.Connect.AutoCAD
 		{
 			Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
 
-			if (parameter is RibbonButton)
+			// With no drawing open there is no document to send the command to.
+			if (parameter is RibbonButton && doc != null)
 			{
 				RibbonButton button = parameter as RibbonButton;
 				// The trailing space ends the command at the prompt; the first true makes the

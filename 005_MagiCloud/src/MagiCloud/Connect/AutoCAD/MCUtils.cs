@@ -65,7 +65,7 @@ namespace MagiCloud.Connect.AutoCAD
                 string BelviLixRegistryPath = @"SOFTWARE\Welvidor Oy\BelviLix"; //use "@" to prevent compiler error
 
                 //open BelviLix registration for access to language setting
-                RegistryKey BelviLixRegistry = Registry.CurrentUser.OpenSubKey(BelviLixRegistryPath);
+                using (RegistryKey BelviLixRegistry = Registry.CurrentUser.OpenSubKey(BelviLixRegistryPath))
 
                 //Get settings from registry                                           
                 if (BelviLixRegistry != null)
@@ -206,12 +206,14 @@ namespace MagiCloud.Connect.AutoCAD
             Qbase.CQbaseFile qbFile = new Qbase.CQbaseFile();
             if (!qbFile.readStreamBuffer(qpdStream))
             {
-                // Both failures throw, so callers never receive a partial list.
+                // Both failures close the database and throw, so callers never receive a partial list.
+                qbFile.closeDatabase();
                 throw new Exception("Could not read database.");
             }
 
             if (!qbFile.fetchEqualRec(classID, productID))
             {
+                qbFile.closeDatabase();
                 throw new Exception(string.Format("Could not find product {0} from database.", productID));
             }
 
@@ -229,8 +231,6 @@ namespace MagiCloud.Connect.AutoCAD
             retValue.Add(obj.dLw4000);
             retValue.Add(obj.dLw8000);
 
-            // Only reached on success; the early throws above leave the database without this
-            // close call.
             qbFile.closeDatabase();
 
             return retValue;

@@ -100,9 +100,8 @@ namespace MagiCloud.Connect.AutoCAD
                 {
                     var str = XDataUtils.GetXrecord(item, settings.AppName, Settings.XRecordKey);
                     // Duplicate stored strings are removed, so identical products selected several
-                    // times deserialize only once. A null entry from an object without data is
-                    // kept once.
-                    if (!strings.Contains(str))
+                    // times deserialize only once. An object without data adds nothing.
+                    if (str != null && !strings.Contains(str))
                         strings.Add(str);
                 }
                 try

@@ -20,8 +20,7 @@ namespace Magiloud.Connect.AutoCAD.Utils
         /// </summary>
         public static void SetXData(string objectHandle, string appName, string stringName, string stringValue)
         {
-            // Every failure inside is caught and wrapped in an ApplicationException that is never
-            // thrown, so callers get no signal that the write did not happen.
+            // Every failure inside is caught and passed on wrapped in an ApplicationException.
             try
             {
                 // The handle is resolved against the active document only, so it must belong to
@@ -38,7 +37,7 @@ namespace Magiloud.Connect.AutoCAD.Utils
                         try
                         {
                             // The handle string is parsed as hexadecimal, so "1A3" becomes 419. A
-                            // non-hex string throws here and is swallowed by the catch below.
+                            // non-hex string throws here and is passed on by the catch below.
                             Autodesk.AutoCAD.DatabaseServices.Handle autocadHandle = new Autodesk.AutoCAD.DatabaseServices.Handle(Convert.ToInt64(objectHandle, 16));
                             Entity entity = tr.GetObject(doc.Database.GetObjectId(false, autocadHandle, 0), OpenMode.ForWrite) as Entity;
 
@@ -54,12 +53,12 @@ namespace Magiloud.Connect.AutoCAD.Utils
                             TypedValue tvStart = new TypedValue(1001, appName);
                             rb.Add(tvStart);
 
-                            // Autocad does not allow strings longer than 32767 characters plus 2 characters for ()
+                            // Autocad does not allow XData strings longer than 255 characters
                             // For longer strings we must break them with indexes and put them into more String XDatas            
-                            int totalLength = 32768 - stringName.Length - 2 - 4; // 4 from "5:1="
+                            int totalLength = 255 - stringName.Length - 2 - 4; // 4 from "5:1="
                             // One more than the number of parts, because the loop below counts
-                            // from 1. With a slot of 32000 and a 70000 character value, 70000 /
-                            // 32000 = 2 remainder 6000, giving 3 parts and numberOfElements 4. An
+                            // from 1. With a slot of 240 and a 600 character value, 600 / 240 = 2
+                            // remainder 120, giving 3 parts and numberOfElements 4. An
                             // empty value gives 1 and writes only the application name.
                             int numberOfElements = 1 + (stringValue.Length % totalLength == 0 ? stringValue.Length / totalLength : stringValue.Length / totalLength + 1);
 
@@ -85,14 +84,14 @@ namespace Magiloud.Connect.AutoCAD.Utils
                         catch (Exception ex)
                         {
                             tr.Abort();
-                            new ApplicationException(ex.ToString());
+                            throw new ApplicationException(ex.ToString());
                         }
                     }
                 }
             }
             catch (Exception exc)
             {
-                new ApplicationException(exc.ToString());
+                throw new ApplicationException(exc.ToString());
             }
         } //end of SetXData
 
@@ -165,7 +164,7 @@ namespace Magiloud.Connect.AutoCAD.Utils
                     }
                     catch (Exception ex)
                     {
-                        new ApplicationException(ex.ToString());
+                        throw new ApplicationException(ex.ToString());
                     }
                     finally
                     {
@@ -175,11 +174,11 @@ namespace Magiloud.Connect.AutoCAD.Utils
             }
             catch (Exception exc)
             {
-                new ApplicationException(exc.ToString());
+                throw new ApplicationException(exc.ToString());
             }
 
-            // When the object, application or name is missing, or an error occurs, the result is
-            // an empty string and never null.
+            // When the object, application or name is missing, the result is an empty string and
+            // never null; an error is passed on.
             return sb.ToString();
         } // end of GetXData
 
@@ -226,14 +225,14 @@ namespace Magiloud.Connect.AutoCAD.Utils
                         catch (Exception ex)
                         {
                             tr.Abort();
-                            new ApplicationException(ex.ToString());
+                            throw new ApplicationException(ex.ToString());
                         }
                     }
                 }
             }
             catch (Exception exc)
             {
-                new ApplicationException(exc.ToString());
+                throw new ApplicationException(exc.ToString());
             }
         } // end of RemoveXData
 
@@ -254,7 +253,7 @@ namespace Magiloud.Connect.AutoCAD.Utils
                     Autodesk.AutoCAD.DatabaseServices.Handle AcadHandle = new Autodesk.AutoCAD.DatabaseServices.Handle(Convert.ToInt64(objectHandle, 16));
                     // The direct cast throws if the handle does not refer to an Entity, so the
                     // null check below never sees a non-entity.
-                    Entity ent = (Entity)tr.GetObject(doc.Database.GetObjectId(false, AcadHandle, 0), OpenMode.ForWrite);
+                    Entity ent = (Entity)tr.GetObject(doc.Database.GetObjectId(false, AcadHandle, 0), OpenMode.ForRead);
 
                     AddRegAppTableRecord(tr, doc.Database, appName);
 
@@ -268,10 +267,8 @@ namespace Magiloud.Connect.AutoCAD.Utils
                     // Autocad does not allow strings longer than 32767 characters plus 2 characters for ()
                     // For longer strings we must break them with indexes and put them into more String XDatas            
                     int totalLength = 32768 - key.Length - 2 - 4; // 4 from "5:1="
-                    // The remainder test uses key.Length instead of stringValue.Length. For a
-                    // 70000 character value with a 32000 slot, 70000 / 32000 gives 2, so only 2
-                    // parts are added when the key length is not a multiple of the slot.
-                    int numberOfElements = 1 + (key.Length % totalLength == 0 ? stringValue.Length / totalLength : stringValue.Length / totalLength + 1);
+                    // One more than the number of parts, as in SetXData.
+                    int numberOfElements = 1 + (stringValue.Length % totalLength == 0 ? stringValue.Length / totalLength : stringValue.Length / totalLength + 1);
 
                     for (int i = 1; i < numberOfElements; i++)
                     {
