@@ -188,7 +188,7 @@ namespace BelviLix.PluginManager.PluginManagerLoaderNorraRex
         {
             // If the root key is missing, the call below throws on a null key, and LoadPlugin
             // passes that exception on.
-            RegistryKey rootPlugins = key.OpenSubKey(rootKey, false);
+            using (RegistryKey rootPlugins = key.OpenSubKey(rootKey, false))
             return (from fileLinks in
                         (from wrappedRegKeyPair in
                              (from k in rootPlugins.GetSubKeys()

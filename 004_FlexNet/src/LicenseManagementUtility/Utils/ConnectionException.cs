@@ -45,7 +45,18 @@ namespace LicenseManagementUtility.Utils
         /// Constructor needed for serialization
         /// when exception propagates from a remoting server to the client.
         /// </summary>
-        protected ConnectionException(SerializationInfo info, StreamingContext context) { }
+        protected ConnectionException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+            this.ServerName = info.GetString("ServerName");
+            this.ServerPort = info.GetInt32("ServerPort");
+        }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("ServerName", this.ServerName);
+            info.AddValue("ServerPort", this.ServerPort);
+        }
     }
 
     /// <summary>
@@ -71,7 +82,7 @@ namespace LicenseManagementUtility.Utils
         /// Constructor needed for serialization
         /// when exception propagates from a remoting server to the client.
         /// </summary>
-        protected NetworkServerConnectionException(SerializationInfo info, StreamingContext context) { }
+        protected NetworkServerConnectionException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 
     /// <summary>
@@ -98,7 +109,7 @@ namespace LicenseManagementUtility.Utils
         /// Constructor needed for serialization
         /// when exception propagates from a remoting server to the client.
         /// </summary>
-        protected LicenseInformationServiceConnectionException(SerializationInfo info, StreamingContext context) { }
+        protected LicenseInformationServiceConnectionException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 
 }

@@ -1645,6 +1645,8 @@ namespace LicenseManagementUtility.ViewModels
                 var req = FlexnetUtility.Instance.GenerateActivationRequest(SelectedActivationID);
                 OpLog.OperationsLogger.WriteLog("Generate manual activate", SelectedActivationID, string.Empty);
                 output.Write(req);
+                // Closed here, so that the mail attaches the whole request.
+                output.Close();
 
                 // if sendEmail or not, assume that req file creation was succesful
                 if (this.SendEmail("licensing@vendor.example", "Activation request", string.Empty, filename))
@@ -1737,6 +1739,8 @@ namespace LicenseManagementUtility.ViewModels
                 OpLog.OperationsLogger.WriteLog("Generate manual return", SelectedActivationID, string.Empty);
                 output = new StreamWriter(filename, false, Encoding.ASCII);
                 output.Write(req);
+                // Closed here, so that the mail attaches the whole request.
+                output.Close();
 
                 // if sendEmail or not, assume that req file creation was succesful
                 if (this.SendEmail("licensing@vendor.example", "Return request", string.Empty, filename))
