@@ -1,4 +1,4 @@
-// Part 001: builds a point from "x y z [curve]" and wraps a native IFC line, then releases it.
+// CLI: builds a point from "x y z [curve]" and wraps a native IFC line, then releases it.
 using System;
 using System.Globalization;
 using System.Runtime.InteropServices;

@@ -1,4 +1,4 @@
-// Part 002: validates activation IDs against FlexNet Operations, queries their activatable items,
+// FnoConnection: validates activation IDs against FlexNet Operations, queries their activatable items,
 // checks them in the FNO database, looks up a customer's organization and prints the platform of
 // product names. Settings come from App.config; FNO here is a stand-in that refuses every query.
 using System;

@@ -1,4 +1,4 @@
-// Part 003: an activation server from "name url dataUrl" and a line item for "activationId",
+// FnoLineItemData: an activation server from "name url dataUrl" and a line item for "activationId",
 // printed in the forms the utility and the line-item information service exchange.
 using System;
 using System.IO;

@@ -1,5 +1,5 @@
 // Stand-in for the FlexNet Operations (FNO) entitlement web-service client, namespace
-// flexnet.entitlement: only the members that part 002 (FlexnetConnection, FlexnetManager) uses.
+// flexnet.entitlement: only the members that FnoConnection (FlexnetConnection, FlexnetManager) uses.
 // FNO is a licence server that cannot be had here, so the service always refuses: every query
 // answers with status FAILED and a reason, and returns no line items.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for the FlexNet Operations (FNO) user and organization web-service client, namespace
-// flexnet.userorg: only the members that part 002 (FlexnetConnection, Organization) uses.
+// flexnet.userorg: only the members that FnoConnection (FlexnetConnection, Organization) uses.
 // FNO is a licence server that cannot be had here, so the service always refuses: every query
 // answers with status FAILED and a reason, and returns no organizations.
 using System.Net;

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the native FlexNet licensing client library (lmgract.dll), built here as
- * liblmgract.so. Only the functions that the FlexNet wrapper of part 004 calls are here.
+ * liblmgract.so. Only the functions that the FlexNet wrapper (LicenseManagementUtility) calls are here.
  * It does the client's own work: it keeps what is set on its handle and request objects, builds
  * the request XML from those values and gives its version and its last error. All that needs a
  * licence server is refused, as a licence server refuses it: sending an activation, return or
