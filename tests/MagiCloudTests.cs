@@ -6,7 +6,7 @@ using Autodesk.Windows;
 using BelviLix.Plugins.MagiCOMClient;
 using MagiCloud.Connect.AutoCAD;
 using MagiCloudController.Data;
-using Magiloud.Connect.AutoCAD.Utils;
+using MagiCloud.Connect.AutoCAD.Utils;
 using Microsoft.Win32;
 using Xunit;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;

@@ -1,5 +1,5 @@
 using Autodesk.AutoCAD.ApplicationServices.Core;
-using Magiloud.Connect.AutoCAD.Utils;
+using MagiCloud.Connect.AutoCAD.Utils;
 using MagiCloud.Connect.Common;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,7 @@ using BelviLix.Plugins.MagiCOMClient;
 using BelviLix.Plugins.Models;
 using MagiCloud.Connect.Common;
 using MagiCloud.Connect.Common.Models;
-using Magiloud.Connect.AutoCAD.Utils;
+using MagiCloud.Connect.AutoCAD.Utils;
 using ApplicationException = BelviLix.Plugins.ApplicationException;
 
 namespace MagiCloud.Connect.AutoCAD

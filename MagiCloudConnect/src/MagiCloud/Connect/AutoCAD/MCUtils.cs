@@ -135,7 +135,7 @@ namespace MagiCloud.Connect.AutoCAD
             bool BelviLixLoaded = MagiComUtils.GetMagiComUtilsInstance().IsBelviLixLoaded(20173206);
             if (!BelviLixLoaded)
             {
-                Utils.ShowInfoMessage(header, String.Format("{0}{1}{2}", Resources.ErrorToAddProduct, Environment.NewLine, Resources.InstallBelviLixVersion));
+                Common.Utils.ShowInfoMessage(header, String.Format("{0}{1}{2}", Resources.ErrorToAddProduct, Environment.NewLine, Resources.InstallBelviLixVersion));
             }
 
             return BelviLixLoaded;
@@ -182,7 +182,7 @@ namespace MagiCloud.Connect.AutoCAD
                 }
                 else
                 {
-                    Utils.ShowErrorMessage(settings.AppName, "Could not find settings for selected part class " + productData.PartClassName);
+                    Common.Utils.ShowErrorMessage(settings.AppName, "Could not find settings for selected part class " + productData.PartClassName);
                 }
             }
 

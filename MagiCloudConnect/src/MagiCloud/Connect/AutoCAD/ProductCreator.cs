@@ -1,4 +1,4 @@
-using Magiloud.Connect.AutoCAD.Utils;
+using MagiCloud.Connect.AutoCAD.Utils;
 using MagiCloud.Connect.Common;
 using MagiCloud.Connect.Common.Models;
 using MagiCloud.Connect.Common.ViewModels;
@@ -212,7 +212,7 @@ namespace MagiCloud.Connect.AutoCAD
 					DistributionBoxInsertView insertDistBoxView = new DistributionBoxInsertView();
 					// The dialog only offers the ventilation systems read from BelviLix before it
 					// opens.
-					DistributionBoxVM insertDistBoxViewModel = new DistributionBoxVM(string.Format("{0} - {1}", settings.AppName, "Installation Properties"), productData, Utils.PluginPlatform.AutoCAD, ventSystems);
+					DistributionBoxVM insertDistBoxViewModel = new DistributionBoxVM(string.Format("{0} - {1}", settings.AppName, "Installation Properties"), productData, Common.Utils.PluginPlatform.AutoCAD, ventSystems);
 					insertDistBoxViewModel.CloseWindow = new Action(insertDistBoxView.Close);
 					insertDistBoxView.DataContext = insertDistBoxViewModel;
 					insertDistBoxView.ShowDialog();
@@ -291,8 +291,8 @@ namespace MagiCloud.Connect.AutoCAD
 						JigglerUtils.Jigg(otherStubs, new System.Windows.Media.Media3D.Point3D(0, 0, 0));
 						// Temporary files are only deleted on success; an exception skips both
 						// deletes.
-						Utils.DeleteTempFile(quantityFilename);
-						Utils.DeleteTempFile(qpdFile);
+						Common.Utils.DeleteTempFile(quantityFilename);
+						Common.Utils.DeleteTempFile(qpdFile);
 					}
 
 					success = true;
@@ -300,7 +300,7 @@ namespace MagiCloud.Connect.AutoCAD
 			}
 			catch (Exception ex)
 			{
-				Utils.ShowErrorMessage(this.settings.AppName, ex.Message);
+				Common.Utils.ShowErrorMessage(this.settings.AppName, ex.Message);
 			}
 
 			return success;
@@ -327,15 +327,15 @@ namespace MagiCloud.Connect.AutoCAD
 				if (isHPV)
 				{
 					isLoaded = MagiComUtils.GetMagiComUtilsInstance().IsBelviLixforHPVLoaded();
-					if (!isLoaded) Utils.ShowInfoMessage(settings.AppName, $"{Resources.ErrorToAddProduct}{Environment.NewLine}{Resources.ConnectToEPJProject}");
+					if (!isLoaded) Common.Utils.ShowInfoMessage(settings.AppName, $"{Resources.ErrorToAddProduct}{Environment.NewLine}{Resources.ConnectToEPJProject}");
 				}
 				else if (isMCE)
 				{
 					isLoaded = MagiComUtils.GetMagiComUtilsInstance().IsBelviLixforMCELoaded();
-					if (!isLoaded) Utils.ShowInfoMessage(settings.AppName, $"{Resources.ErrorToAddProduct}{Environment.NewLine}{Resources.ConnectToMEPProject}");
+					if (!isLoaded) Common.Utils.ShowInfoMessage(settings.AppName, $"{Resources.ErrorToAddProduct}{Environment.NewLine}{Resources.ConnectToMEPProject}");
 				}
 			}
-			else Utils.ShowInfoMessage(settings.AppName, $"{Resources.ErrorToAddProduct}{Environment.NewLine}{Resources.InstallBelviLixVersion}");
+			else Common.Utils.ShowInfoMessage(settings.AppName, $"{Resources.ErrorToAddProduct}{Environment.NewLine}{Resources.InstallBelviLixVersion}");
 
 			return isLoaded;
 		}
@@ -347,11 +347,11 @@ namespace MagiCloud.Connect.AutoCAD
 		/// <returns>The temp file name if the file could be created, null otherwise.</returns>
 		private string SaveDatabaseToTempFile(SelectionToolProductData productData)
 		{
-			var productFile = Utils.SaveDatabaseFile(productData);
+			var productFile = Common.Utils.SaveDatabaseFile(productData);
 
 			// Show message if file is not saved
 			if (string.IsNullOrEmpty(productFile))
-				Utils.ShowErrorMessage(settings.AppName, Resources.MissingQPD);
+				Common.Utils.ShowErrorMessage(settings.AppName, Resources.MissingQPD);
 
 			return productFile;
 		}
@@ -399,7 +399,7 @@ namespace MagiCloud.Connect.AutoCAD
 				{
 					ed.Command("-MEINSTALLNEWPRODUCT", qpdFile, productData.ClassName, productData.VariantID);
 				}
-				Utils.DeleteTempFile(qpdFile);
+				Common.Utils.DeleteTempFile(qpdFile);
 			}
 			catch (Exception e)
 			{
@@ -407,15 +407,15 @@ namespace MagiCloud.Connect.AutoCAD
 
 				if (isHPV)
 				{
-					Utils.ShowErrorMessage(settings.AppName, string.Format("{0} {1}", Resources.ErrorToAddProductToEPJ, e.Message));
+					Common.Utils.ShowErrorMessage(settings.AppName, string.Format("{0} {1}", Resources.ErrorToAddProductToEPJ, e.Message));
 				}
 				else if (isMCE)
 				{
-					Utils.ShowErrorMessage(settings.AppName, string.Format("{0} {1}", Resources.ErrorToAddProductToMEP, e.Message));
+					Common.Utils.ShowErrorMessage(settings.AppName, string.Format("{0} {1}", Resources.ErrorToAddProductToMEP, e.Message));
 				}
 				else
 				{
-					Utils.ShowErrorMessage(settings.AppName, string.Format("{0} {1}", Resources.ErrorToAddProduct, e.Message));
+					Common.Utils.ShowErrorMessage(settings.AppName, string.Format("{0} {1}", Resources.ErrorToAddProduct, e.Message));
 				}
 			}
 			return success;

@@ -7,7 +7,7 @@ using MagiQpdSrv;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Magiloud.Connect.AutoCAD.Utils;
+using MagiCloud.Connect.AutoCAD.Utils;
 using MagiCloud.Connect.Common.Models;
 using MagiCloud.Connect.Common.Product;
 using MagiCloud.Connect.Common;

@@ -5,7 +5,7 @@ using BelviLix.Plugins.MagiCOMClient;
 using System;
 using System.Windows.Media.Media3D;
 
-namespace Magiloud.Connect.AutoCAD.Utils
+namespace MagiCloud.Connect.AutoCAD.Utils
 {
     /// <summary>
     /// Helpers for selecting drawing objects, for vectors and points, and for multiline text.

@@ -2,7 +2,7 @@ using Autodesk.AutoCAD.EditorInput;
 using BelviLix.Plugins.MagiCOMClient;
 using System.Windows.Media.Media3D;
 
-namespace Magiloud.Connect.AutoCAD.Utils
+namespace MagiCloud.Connect.AutoCAD.Utils
 {
     /// <summary>
     /// Lets the user place inserted parts.

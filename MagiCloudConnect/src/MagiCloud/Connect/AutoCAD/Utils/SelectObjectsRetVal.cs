@@ -8,7 +8,7 @@ using MagiCloudController.Utils;
 using System.Windows;
 using System.Windows.Media.Media3D;
 
-namespace Magiloud.Connect.AutoCAD.Utils
+namespace MagiCloud.Connect.AutoCAD.Utils
 {
     /// <summary>
     /// Result of a selection run (see ACADUtils.SelectObjects): nothing went wrong, cancelled by

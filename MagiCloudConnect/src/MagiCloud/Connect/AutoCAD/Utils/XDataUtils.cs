@@ -5,7 +5,7 @@ using System;
 using System.Text;
 using ApplicationException = BelviLix.Plugins.ApplicationException;
 
-namespace Magiloud.Connect.AutoCAD.Utils
+namespace MagiCloud.Connect.AutoCAD.Utils
 {
     /// <summary>
     /// Static helpers that store and read named strings on drawing objects, either as XData under a
@@ -401,4 +401,4 @@ namespace Magiloud.Connect.AutoCAD.Utils
 
         #endregion Private methods
     } // end of class declaration
-} // end of namespace Magiloud.Connect.AutoCAD.Utils
+} // end of namespace MagiCloud.Connect.AutoCAD.Utils
