@@ -3,15 +3,15 @@ namespace CLI {
 
 	public class IfcLine : IfcRootEntity {
 #region Methods
-	public unsafe IfcLine( Native.IfcRootEntity* dir ) : base(dir) {
+	public unsafe IfcLine( Native.IfcRootEntity* native ) : base(native) {
 	}
 #endregion
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // Both branches pass the disposing flag through unchanged, so the base type alone does
             // the release.
-            if (A_0)
+            if (disposing)
             {
                 base.Dispose(true);
             }

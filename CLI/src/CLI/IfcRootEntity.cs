@@ -22,7 +22,7 @@ namespace CLI {
 		get { return (IntPtr)m_native; }
 	}
 
-	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 	{
 		if (m_native != null)
 		{
