@@ -74,7 +74,7 @@ namespace FnoConnection
         #endregion
 
 
-        #region Consruction
+        #region Construction
 
         /// <summary>
         /// Constructor
@@ -120,7 +120,7 @@ namespace FnoConnection
         #endregion
 
 
-        #region Public Methoods
+        #region Public Methods
 
         /// <summary>
         /// Add partnumber to list

@@ -48,7 +48,7 @@ namespace FnoConnection
         #endregion
 
 
-        #region Public Methoods
+        #region Public Methods
 
         /// <summary>
         /// Validate activation Id:

@@ -18,12 +18,12 @@ namespace FnoLineItemData
         /// <summary>C# constructor.</summary>
         /// <param name="serverName">Activation server name.</param>
         /// <param name="url">Activation server URL.</param>
-        /// <param name="fnoLineItemDataServiceUrls">Line item data service URL.</param>
-        public ActivationServer(string serverName, string url, string fnoLineItemDataServiceUrls)
+        /// <param name="fnoLineItemDataServerUrl">Line item data service URL.</param>
+        public ActivationServer(string serverName, string url, string fnoLineItemDataServerUrl)
         {
             ActivationServerName = serverName;
             ActivationServerUrl = url;
-            FnoLineItemDataServerUrl = fnoLineItemDataServiceUrls;
+            FnoLineItemDataServerUrl = fnoLineItemDataServerUrl;
         }
 
         /// <summary>Deserialization constructor.</summary>
