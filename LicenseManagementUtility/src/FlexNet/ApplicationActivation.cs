@@ -176,8 +176,8 @@ namespace FlexNet
 
             // Must run after a successful send; the response licence spec only exists once the
             // server has answered.
-            IntPtr productHanlde = GetProductHandle(appHandle);
-            ProductLicenseSpecification activationData = new ProductLicenseSpecification(AppLibrary, productHanlde);
+            IntPtr productHandle = GetProductHandle(appHandle);
+            ProductLicenseSpecification activationData = new ProductLicenseSpecification(AppLibrary, productHandle);
             string productId = activationData.GetProductId();
             string fulfillmentId = activationData.GetFulfillmentId();
             // Returns text for display, e.g. "ProductID -  P1  FulfillmentID -  F9", with two

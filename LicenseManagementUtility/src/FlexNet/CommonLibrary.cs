@@ -129,8 +129,8 @@ namespace FlexNet
         public string GetLastErrorDescription()
         {
             string description = GetDescriptionForEnum(GetLastError().majorError);
-            string server = GetLastOperationsErrorDescription();
-            return string.IsNullOrEmpty(server) ? description : description + " " + server;
+            string serverError = GetLastOperationsErrorDescription();
+            return string.IsNullOrEmpty(serverError) ? description : description + " " + serverError;
         }
 
         /// <summary>

@@ -21,8 +21,8 @@ namespace LicenseManagementUtility
             MainWindow = view;
             viewModel = new LicenseActionVM(view);
             view.DataContext = viewModel;
-            view.label4.Visibility = viewModel.EnableNetworkLicenses ? Visibility.Hidden : Visibility.Visible;
-            view.label5.Visibility = viewModel.UseActivationServer ? Visibility.Hidden : Visibility.Visible;
+            view.networkLicensesOffLabel.Visibility = viewModel.EnableNetworkLicenses ? Visibility.Hidden : Visibility.Visible;
+            view.noActivationServerLabel.Visibility = viewModel.UseActivationServer ? Visibility.Hidden : Visibility.Visible;
             view.Show();
             try
             {

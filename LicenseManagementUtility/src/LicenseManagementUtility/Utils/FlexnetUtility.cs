@@ -85,7 +85,7 @@ namespace LicenseManagementUtility.Utils
         }
 
         /// <summary>
-        /// Dispose and reset activation utility and flexnut libraries.
+        /// Dispose and reset activation utility and FlexNet libraries.
         /// </summary>
         public void Reset()
         {
@@ -335,11 +335,11 @@ namespace LicenseManagementUtility.Utils
         }
 
         /// <summary>
-        /// Connection failures are added to exp and the search moves on to the next server. Any
-        /// other exception, including the empty-dump one below, ends the whole search. exp must not
-        /// be null.
+        /// Connection failures are added to connectionErrors and the search moves on to the next
+        /// server. Any other exception, including the empty-dump one below, ends the whole search.
+        /// connectionErrors must not be null.
         /// </summary>
-        public List<NetworkProduct> GetBorrowableLicensesFromLicenseServers(List<ConnectionException> exp)
+        public List<NetworkProduct> GetBorrowableLicensesFromLicenseServers(List<ConnectionException> connectionErrors)
         {
             LMULog.LMULogger.Debug("GetBorrowableLicensesFromLicenseServers");
             var TSDump = string.Empty;
@@ -365,11 +365,11 @@ namespace LicenseManagementUtility.Utils
                     continue;
                 }
                 // Every server is queried on the same borrow port from settings.
-                var pc = new ProductDataServiceConnector(networkServer.ServerName, Models.Settings.Instance.NetworkLicenseBorrowPort);
+                var connector = new ProductDataServiceConnector(networkServer.ServerName, Models.Settings.Instance.NetworkLicenseBorrowPort);
                 LMULog.LMULogger.Debug("Connector made, get TS dump.");
                 try
                 {
-                    TSDump = pc.GetLicenseDataTSDump();
+                    TSDump = connector.GetLicenseDataTSDump();
                     LMULog.LMULogger.Debug("Server TS dump: " + TSDump);
                     // The connector reports failure with this literal text rather than throwing.
                     if (string.IsNullOrEmpty(TSDump) || "connection failed".Equals(TSDump))
@@ -387,13 +387,13 @@ namespace LicenseManagementUtility.Utils
                     // one license.
                     if (null != serverLicenseList && serverLicenseList.Any())
                     {
-                      networkServer.MaxBorrowTime = pc.GetMaxBorrowTime();
+                      networkServer.MaxBorrowTime = connector.GetMaxBorrowTime();
                     }
                    
                 }
                 catch (ConnectionException ce)
                 {
-                    exp.Add(ce);
+                    connectionErrors.Add(ce);
                 }
             }
             return  networkProducts;

@@ -309,11 +309,11 @@ namespace LicenseManagementUtility.ViewModels
             }
         }
 
-        private string currentLicenseInLicenseActivation;
+        private string currentLicenseInActivation;
         public string CurrentLicenseInActivation
         {
-            get => currentLicenseInLicenseActivation;
-            set => currentLicenseInLicenseActivation = value;
+            get => currentLicenseInActivation;
+            set => currentLicenseInActivation = value;
         }
 
         private string currentErrorMessage;
@@ -448,7 +448,7 @@ namespace LicenseManagementUtility.ViewModels
         private BackgroundWorker activationWorker;
         private delegate void UpdateProgressDelegate(string statusText);
         private Views.ActivationProgressView activationProgressView;
-        private Dispatcher activationProgressViewispatcher;
+        private Dispatcher activationProgressViewDispatcher;
 
         /// <summary>
         /// Binds the view model to the main view, resets all action flags to disabled, creates the
@@ -520,12 +520,12 @@ namespace LicenseManagementUtility.ViewModels
             ShowActivationIDView = new CRelayCommand(param => ShowActivationIDViewExecute());
             ShowBorrowView = new CRelayCommand(param => ShowBorrowViewExecute());
             ShowDetails = new CRelayCommand(param => ShowDetailsExecute());
-            ShowLicenseRepairToolsView = new CRelayCommand(ParamArray => ShowLicenseRepairToolsViewExecute());
+            ShowLicenseRepairToolsView = new CRelayCommand(param => ShowLicenseRepairToolsViewExecute());
             
             // A single hidden progress window is created once and reused. Worker threads reach it
             // only through its dispatcher.
             activationProgressView = new Views.ActivationProgressView {Visibility = Visibility.Hidden};
-            activationProgressViewispatcher = activationProgressView.Dispatcher;
+            activationProgressViewDispatcher = activationProgressView.Dispatcher;
 
             // Enable network licenses from settings
             enableNetworkLicenses = Settings.Instance.UseNetworkLicenses;
@@ -702,7 +702,7 @@ namespace LicenseManagementUtility.ViewModels
                 FlexnetUtility.Instance.TrustedStorageContents(standAloneProducts, networkProducts, AllLocalProducts);
 
                 // remove disabled duplicates of active stand alone products
-                Utils.Utils app = new Utils.Utils();
+                Utils.Utils utils = new Utils.Utils();
                 // When a license exists both active and disabled, only the active copy is kept in
                 // the list.
                 StandAloneProducts = new ObservableCollection<StandAloneProduct>(
@@ -714,7 +714,7 @@ namespace LicenseManagementUtility.ViewModels
                     // A null result means the server data could not be fetched. In that case the
                     // activation server is taken from the stored settings instead, and is left
                     // unchanged if settings have none.
-                    StandAloneProduct spr = app.UpdateDataFromServer(pr, allLocalProducts);
+                    StandAloneProduct spr = utils.UpdateDataFromServer(pr, allLocalProducts);
                     if (spr == null)
                     {
                         // failed to get FNO data from server. Try to fetch activation server URL from settings
@@ -772,7 +772,7 @@ namespace LicenseManagementUtility.ViewModels
                 }
                 // Adds the activation IDs the user entered manually that are not yet in trusted
                 // storage, so they stay visible after a rebuild.
-                app.AppendAddedLicenses(StandAloneProducts, Settings.Instance.UseActivationServer, AllLocalProducts);
+                utils.AppendAddedLicenses(StandAloneProducts, Settings.Instance.UseActivationServer, AllLocalProducts);
             }
             catch (Exception ee)
             {
@@ -921,9 +921,9 @@ namespace LicenseManagementUtility.ViewModels
             }
 
             // check for duplicates
-            List<string> foundACts = StandAloneProducts.Select(p => p.ActivationID).ToList();
+            List<string> activationIDs = StandAloneProducts.Select(p => p.ActivationID).ToList();
             // Exact, case-sensitive comparison of activation IDs.
-            string foundActID = foundACts.Find(a => a.Equals(activationID));
+            string foundActID = activationIDs.Find(a => a.Equals(activationID));
             if (foundActID != null)
             {
                 string info = string.Format(LicenseManagementUtility.Properties.Resources.ActivationIDAlreadyAdded, activationID);
@@ -1061,13 +1061,13 @@ namespace LicenseManagementUtility.ViewModels
                 LMULog.LMULogger.Info(string.Format(LicenseManagementUtility.Properties.Resources.ActivateProduct, prod.Name, prod.ActivationID,
                     prod.State));
                 // show activation form
-                activationProgressViewispatcher.BeginInvoke(updateProgressDelegate,
+                activationProgressViewDispatcher.BeginInvoke(updateProgressDelegate,
                     LicenseManagementUtility.Properties.Resources.ActivationInProgress);
                 // The shared FlexNet helper is reset before every operation, so state from the
                 // previous operation does not carry into this one.
                 FlexnetUtility.Instance.Reset();
                 result += FlexnetUtility.Instance.ActivateProduct(prod.ActivationID, prod.ActivationServer.ActivationServerUrl);
-                activationProgressViewispatcher.BeginInvoke(updateProgressDelegate,
+                activationProgressViewDispatcher.BeginInvoke(updateProgressDelegate,
                     LicenseManagementUtility.Properties.Resources.ActivationSuccessful);
                 OpLog.OperationsLogger.WriteLog("Activate", prod.ActivationID, prod.Name);
                 prod.State = LicenseState.Activated;
@@ -1157,7 +1157,7 @@ namespace LicenseManagementUtility.ViewModels
                     prod.State));
 
                 // show activation dialog
-                activationProgressViewispatcher.BeginInvoke(updateProgressDelegate, Properties.Resources.Returning);
+                activationProgressViewDispatcher.BeginInvoke(updateProgressDelegate, Properties.Resources.Returning);
 
                 string activationID = prod.ActivationID;
                 FlexnetUtility.Instance.Reset();
@@ -1166,7 +1166,7 @@ namespace LicenseManagementUtility.ViewModels
                 FlexnetUtility.Instance.FulfillmentId = prod.FulfillmentID;
                 FlexnetUtility.Instance.ReturnProduct(activationID, prod.ActivationServer.ActivationServerUrl);
 
-                activationProgressViewispatcher.BeginInvoke(updateProgressDelegate, Properties.Resources.ReturnSuccessful);
+                activationProgressViewDispatcher.BeginInvoke(updateProgressDelegate, Properties.Resources.ReturnSuccessful);
 
                 OpLog.OperationsLogger.WriteLog("Return", prod.ActivationID, prod.Name);
                 // After a return the license is shown as activatable again, not removed.
@@ -1311,13 +1311,13 @@ namespace LicenseManagementUtility.ViewModels
                     this.upgradeProduct.State));
 
                 // show activation form
-                activationProgressViewispatcher.BeginInvoke(updateProgressDelegate,
+                activationProgressViewDispatcher.BeginInvoke(updateProgressDelegate,
                     LicenseManagementUtility.Properties.Resources.UpgradeInProgress);
                 result +=
                     FlexnetUtility.Instance.ActivateProduct(upgradeProduct.ActivationID,
                         upgradeProduct.ActivationServer.ActivationServerUrl);
 
-                activationProgressViewispatcher.BeginInvoke(updateProgressDelegate,
+                activationProgressViewDispatcher.BeginInvoke(updateProgressDelegate,
                     LicenseManagementUtility.Properties.Resources.UpgradeSuccessful);
                 OpLog.OperationsLogger.WriteLog("Activate", upgradeProduct.ActivationID, upgradeProduct.Name);
                 upgradeProduct.State = LicenseState.Activated;
@@ -1415,7 +1415,7 @@ namespace LicenseManagementUtility.ViewModels
             // show borrow form
             try
             {
-                activationProgressViewispatcher.BeginInvoke(updateProgressDelegate, LicenseManagementUtility.Properties.Resources.Borrowing);
+                activationProgressViewDispatcher.BeginInvoke(updateProgressDelegate, LicenseManagementUtility.Properties.Resources.Borrowing);
                 LMULog.LMULogger.Info(string.Format(LicenseManagementUtility.Properties.Resources.BorrowProduct, prod.Name, prod.ActivationID,
                     prod.State, returnDate.ToShortDateString()));
 
@@ -1506,7 +1506,7 @@ namespace LicenseManagementUtility.ViewModels
             // show return form
             try
             {
-                activationProgressViewispatcher.BeginInvoke(updateProgressDelegate, LicenseManagementUtility.Properties.Resources.ReturningNetworkLicense);
+                activationProgressViewDispatcher.BeginInvoke(updateProgressDelegate, LicenseManagementUtility.Properties.Resources.ReturningNetworkLicense);
 
                 LMULog.LMULogger.Info(string.Format(LicenseManagementUtility.Properties.Resources.ReturnProduct, prod.Name, prod.ActivationID,
                     prod.State));
@@ -2107,9 +2107,9 @@ namespace LicenseManagementUtility.ViewModels
             {
                 EnableNetworkLicenses = Settings.Instance.UseNetworkLicenses;
                 // The hint labels are shown only while their feature is switched off.
-                licenseManagementView.label4.Visibility = this.EnableNetworkLicenses ? Visibility.Hidden : Visibility.Visible;
+                licenseManagementView.networkLicensesOffLabel.Visibility = this.EnableNetworkLicenses ? Visibility.Hidden : Visibility.Visible;
                 NotifyPropertyChanged("UseActivationServer");
-                licenseManagementView.label5.Visibility = this.UseActivationServer ? Visibility.Hidden : Visibility.Visible;
+                licenseManagementView.noActivationServerLabel.Visibility = this.UseActivationServer ? Visibility.Hidden : Visibility.Visible;
                 // re-read servers
                 Utils.Utils.ReadFNOServers();
                 InitProductLists(false);
