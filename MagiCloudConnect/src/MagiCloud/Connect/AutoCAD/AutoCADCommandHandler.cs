@@ -42,7 +42,7 @@ namespace MagiCloud.Connect.AutoCAD
 				RibbonButton button = parameter as RibbonButton;
 				// The trailing space ends the command at the prompt; the first true makes the
 				// command run in the active document.
-				doc.SendStringToExecute(string.Concat(((RibbonCommandItem)button).CommandParameter, " "), true, false, false);
+				doc.SendStringToExecute(string.Concat(button.CommandParameter, " "), true, false, false);
 			}
 		}
 

@@ -74,21 +74,21 @@ namespace MagiCloud.Connect.AutoCAD
             if (airSides != null)
             {
                 //Create Duct json from airside-objects
-                DuctValues aValue = new DuctValues();
+                DuctValues ductValues = new DuctValues();
                 // Sums are rounded to whole numbers, so 12.5 rounds to 12 under banker's rounding
                 // and 13.5 to 14.
-                aValue.SupplyAirflow = Convert.ToInt32(Math.Round(airSides.SupplyAirSide.SumAirFlowValues())).ToString();
-                aValue.SupplyPressureDrop = Convert.ToInt32(Math.Round(airSides.SupplyAirSide.SumPressureDropValues())).ToString();
-                aValue.ExtractAirflow = Convert.ToInt32(Math.Round(airSides.ExtractAirSide.SumAirFlowValues())).ToString();
-                aValue.ExtractPressureDrop = Convert.ToInt32(Math.Round(airSides.ExtractAirSide.SumPressureDropValues())).ToString();
+                ductValues.SupplyAirflow = Convert.ToInt32(Math.Round(airSides.SupplyAirSide.SumAirFlowValues())).ToString();
+                ductValues.SupplyPressureDrop = Convert.ToInt32(Math.Round(airSides.SupplyAirSide.SumPressureDropValues())).ToString();
+                ductValues.ExtractAirflow = Convert.ToInt32(Math.Round(airSides.ExtractAirSide.SumAirFlowValues())).ToString();
+                ductValues.ExtractPressureDrop = Convert.ToInt32(Math.Round(airSides.ExtractAirSide.SumPressureDropValues())).ToString();
 
                 //Do not send empty values
-                if (aValue.SupplyAirflow == "0") aValue.SupplyAirflow = string.Empty;
-                if (aValue.SupplyPressureDrop == "0") aValue.SupplyPressureDrop = string.Empty;
-                if (aValue.ExtractAirflow == "0") aValue.ExtractAirflow = string.Empty;
-                if (aValue.ExtractPressureDrop == "0") aValue.ExtractPressureDrop = string.Empty;
+                if (ductValues.SupplyAirflow == "0") ductValues.SupplyAirflow = string.Empty;
+                if (ductValues.SupplyPressureDrop == "0") ductValues.SupplyPressureDrop = string.Empty;
+                if (ductValues.ExtractAirflow == "0") ductValues.ExtractAirflow = string.Empty;
+                if (ductValues.ExtractPressureDrop == "0") ductValues.ExtractPressureDrop = string.Empty;
 
-                EnergyFileDataSingleValue<DuctValues> energySingleValue = new EnergyFileDataSingleValue<DuctValues>(aValue);
+                EnergyFileDataSingleValue<DuctValues> energySingleValue = new EnergyFileDataSingleValue<DuctValues>(ductValues);
                 json = JsonConvert.SerializeObject(energySingleValue);
             }
 

@@ -221,15 +221,15 @@ namespace MagiCloud.Connect.AutoCAD
             // The same attribute number is used for the type lookup and for reading the struct, so
             // both must change together.
             Type type = eaid.TryGetComplexTypeForAttribute(1654, false);
-            CdLw obj = (CdLw)qbFile.getStruct(1654, type);
-            retValue.Add(obj.dLw63);
-            retValue.Add(obj.dLw125);
-            retValue.Add(obj.dLw250);
-            retValue.Add(obj.dLw500);
-            retValue.Add(obj.dLw1000);
-            retValue.Add(obj.dLw2000);
-            retValue.Add(obj.dLw4000);
-            retValue.Add(obj.dLw8000);
+            CdLw soundPower = (CdLw)qbFile.getStruct(1654, type);
+            retValue.Add(soundPower.dLw63);
+            retValue.Add(soundPower.dLw125);
+            retValue.Add(soundPower.dLw250);
+            retValue.Add(soundPower.dLw500);
+            retValue.Add(soundPower.dLw1000);
+            retValue.Add(soundPower.dLw2000);
+            retValue.Add(soundPower.dLw4000);
+            retValue.Add(soundPower.dLw8000);
 
             qbFile.closeDatabase();
 
@@ -269,13 +269,13 @@ namespace MagiCloud.Connect.AutoCAD
                         {
                             Point3D pos = mc.GetPartAttribute<Point3D>(mainPartHandle, "/Part/Geometry/Qmodel/Connectionpoint[" + connName + "]/Position/WCS");
                             Point3D dirPoint = mc.GetPartAttribute<Point3D>(mainPartHandle, "/Part/Geometry/Qmodel/Connectionpoint[" + connName + "]/Direction/WCS");
-                            Point3D normal = mc.GetPartAttribute<Point3D>(mainPartHandle, "/Part/Geometry/Qmodel/Connectionpoint[" + connName + "]/Normal/WCS");
+                            Point3D normalPoint = mc.GetPartAttribute<Point3D>(mainPartHandle, "/Part/Geometry/Qmodel/Connectionpoint[" + connName + "]/Normal/WCS");
 
                             Vector3D direction = new Vector3D(dirPoint.X, dirPoint.Y, dirPoint.Z);
-                            Vector3D normalized = new Vector3D(normal.X, normal.Y, normal.Z);
+                            Vector3D normal = new Vector3D(normalPoint.X, normalPoint.Y, normalPoint.Z);
                             // The port's b size is passed as the first stub value and the next
                             // three are zero.
-                            conns.Add(new BelviLixConnectionStub(connPortSize.b, 0, 0, 0, pos, direction, normalized));
+                            conns.Add(new BelviLixConnectionStub(connPortSize.b, 0, 0, 0, pos, direction, normal));
 
                         }
                     }

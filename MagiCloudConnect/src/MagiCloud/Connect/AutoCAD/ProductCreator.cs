@@ -112,7 +112,7 @@ namespace MagiCloud.Connect.AutoCAD
 				// its own child, but it is still jigged, tagged and moved with the others.
 				otherStubs.Add(topName);
 				if (!isImport)
-					JigglerUtils.Jigg(otherStubs, new System.Windows.Media.Media3D.Point3D(0, 0, 0));
+					JigglerUtils.Jig(otherStubs, new System.Windows.Media.Media3D.Point3D(0, 0, 0));
 
 				// After the jig, only the height is reset to the hood's top level, while X and Y
 				// stay where the user placed the part.
@@ -203,7 +203,7 @@ namespace MagiCloud.Connect.AutoCAD
 			bool success = false;
 			// The culture settings stay in effect only inside this using block, while the dialog
 			// runs.
-			using (var unitConv = new CultureSettings(MCUtils.GetBelviLixLanguage()))
+			using (new CultureSettings(MCUtils.GetBelviLixLanguage()))
 			{
 				var ventSystems = MCUtils.GetBelviLixVentilationSystems();
 
@@ -288,7 +288,7 @@ namespace MagiCloud.Connect.AutoCAD
 						// it is jigged with its connection stub without being its own child.
 						belviLixUtils.CreateProductPackage(partStub, otherStubs, "All", "Hide", "Main", string.Empty);
 						otherStubs.Add(partStub);
-						JigglerUtils.Jigg(otherStubs, new System.Windows.Media.Media3D.Point3D(0, 0, 0));
+						JigglerUtils.Jig(otherStubs, new System.Windows.Media.Media3D.Point3D(0, 0, 0));
 						// Temporary files are only deleted on success; an exception skips both
 						// deletes.
 						Common.Utils.DeleteTempFile(quantityFilename);

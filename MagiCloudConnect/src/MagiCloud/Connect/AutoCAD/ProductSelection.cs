@@ -155,7 +155,7 @@ namespace MagiCloud.Connect.AutoCAD
 
             //Check if BelviLix HPV or BelviLix MEP Creator is loaded. Does some compatibility stuff if needed.
             bool bHPVorMCE = MagiComUtils.GetMagiComUtilsInstance().IsBelviLixLoaded(20173206);
-            string mArea = string.Empty;
+            string marketArea = string.Empty;
             if (bHPVorMCE)
             {
                 //Check if BelviLix HPV is loaded and set market area for MagiCloud Connect if needed
@@ -163,17 +163,17 @@ namespace MagiCloud.Connect.AutoCAD
                 {
                     // When both checks are true, the market area from the later check overwrites
                     // the earlier one.
-                    mArea = MagiComUtils.GetMagiComUtilsInstance().GetMarketAreaForHPV();
+                    marketArea = MagiComUtils.GetMagiComUtilsInstance().GetMarketAreaForHPV();
                 }
 
                 //Check if BelviLix MEP Creator is loaded and set market area for MagiCloud Connect if needed
                 if (MagiComUtils.GetMagiComUtilsInstance().IsBelviLixforMCELoaded())
                 {
-                    mArea = MagiComUtils.GetMagiComUtilsInstance().GetMarketAreaFoMCE();
+                    marketArea = MagiComUtils.GetMagiComUtilsInstance().GetMarketAreaFoMCE();
                 }
 
                 //Set market area if needed
-                Settings.ActiveButton.ConnSettings.MarketArea = mArea;
+                Settings.ActiveButton.ConnSettings.MarketArea = marketArea;
 
                 //Use Exclude Version if it is defined
                 string exclude = MagiComUtils.GetMagiComUtilsInstance().GetExcludeVersion();

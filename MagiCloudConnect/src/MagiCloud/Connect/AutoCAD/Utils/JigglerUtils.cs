@@ -13,7 +13,7 @@ namespace MagiCloud.Connect.AutoCAD.Utils
         /// Asks for the insertion point and moves the parts from the base point to it; Esc leaves
         /// them where they are.
         /// </summary>
-        public static void Jigg(AcadHandlesList handles, Point3D basePoint)
+        public static void Jig(AcadHandlesList handles, Point3D basePoint)
         {
             Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
             PromptPointResult result = ed.GetPoint("Insertion point: ");
