@@ -113,8 +113,8 @@ namespace BelviLix.PluginManager.PluginManagerLoaderNorraRex
         /// </summary>
         private void ReloadPartialMenu()
         {
-            CultureInfo prevculture = System.Threading.Thread.CurrentThread.CurrentCulture;
-            CultureInfo prevUIculture = System.Threading.Thread.CurrentThread.CurrentUICulture;
+            CultureInfo loaderCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            CultureInfo loaderUiCulture = System.Threading.Thread.CurrentThread.CurrentUICulture;
             // The menu work runs under the thread's original culture; the loader's chosen culture
             // is put back in the finally block even when an exception is thrown.
             Restore();
@@ -127,28 +127,27 @@ namespace BelviLix.PluginManager.PluginManagerLoaderNorraRex
                 //Get the partial loaded Cui file from current root cui
                 CustomizationSection cs = new CustomizationSection(MenuFile, false);
                 Autodesk.AutoCAD.Customization.PartialCuiFileCollection partialCuiFileCollection = cs.PartialCuiFiles;
-                string plociTab = string.Empty;
-                string plociFile = string.Empty;
+                string partialMenuFile = string.Empty;
                 for (int index = 0; index < partialCuiFileCollection.Count; index++)
                 {
                     // Partial menu entries whose file no longer exists on disk are skipped instead
                     // of being opened.
-                    plociFile = partialCuiFileCollection[index].ToString();
-                    if (File.Exists(plociFile))
+                    partialMenuFile = partialCuiFileCollection[index].ToString();
+                    if (File.Exists(partialMenuFile))
                     {
                         //Search for the belvilix plugin manager cui file included in the menu
-                        CustomizationSection plociSection = new CustomizationSection(plociFile, false);
+                        CustomizationSection partialSection = new CustomizationSection(partialMenuFile, false);
                         //Enter the TabSource
-                        RibbonRoot plociRibbonRoot = plociSection.MenuGroup.RibbonRoot;
+                        RibbonRoot partialRibbonRoot = partialSection.MenuGroup.RibbonRoot;
                         //Search for the MAGIPLUGINS tab
-                        RibbonTabSource ribbonTabSource = plociRibbonRoot.FindTabWithAlias("ID_MAGIPLUGINS");
+                        RibbonTabSource ribbonTabSource = partialRibbonRoot.FindTabWithAlias("ID_MAGIPLUGINS");
 
                         if (ribbonTabSource != null)
                         {
                             // The menu is unloaded before it is loaded again, because loading it
                             // while it is still loaded would not pick up the changes.
-                            Autodesk.AutoCAD.ApplicationServices.Application.UnloadPartialMenu(plociFile);
-                            Autodesk.AutoCAD.ApplicationServices.Application.LoadPartialMenu(plociFile);
+                            Autodesk.AutoCAD.ApplicationServices.Application.UnloadPartialMenu(partialMenuFile);
+                            Autodesk.AutoCAD.ApplicationServices.Application.LoadPartialMenu(partialMenuFile);
                         }
                     }
 
@@ -160,8 +159,8 @@ namespace BelviLix.PluginManager.PluginManagerLoaderNorraRex
             }
             finally
             {
-                System.Threading.Thread.CurrentThread.CurrentCulture = prevculture;
-                System.Threading.Thread.CurrentThread.CurrentUICulture = prevUIculture;
+                System.Threading.Thread.CurrentThread.CurrentCulture = loaderCulture;
+                System.Threading.Thread.CurrentThread.CurrentUICulture = loaderUiCulture;
             }
         }
 
@@ -190,21 +189,21 @@ namespace BelviLix.PluginManager.PluginManagerLoaderNorraRex
             // passes that exception on.
             using (RegistryKey rootPlugins = key.OpenSubKey(rootKey, false))
             return (from fileLinks in
-                        (from wrappedRegKeyPair in
+                        (from pair in
                              (from k in rootPlugins.GetSubKeys()
                               from v in k.GetValueNames()
                               select new { k, v })
                          select new
                          {
-                             kp = wrappedRegKeyPair,
-                             val = wrappedRegKeyPair.k.GetValue(wrappedRegKeyPair.v).ToString()
+                             pair = pair,
+                             val = pair.k.GetValue(pair.v).ToString()
                          }
-                         into extraWrapping
+                         into entry
                          where
-                                 (extraWrapping.kp.v.ToLower().Contains("loader") || extraWrapping.kp.v.ToLower().Contains("description")) &&
-                                  extraWrapping.val.ToLower().Contains(plugin.ToString().ToLower())
-                         select new { t = extraWrapping.kp.k.GetValue("loader").ToString() }).Distinct()
-                    select fileLinks.t.ToString()).ToList();
+                                 (entry.pair.v.ToLower().Contains("loader") || entry.pair.v.ToLower().Contains("description")) &&
+                                  entry.val.ToLower().Contains(plugin.ToLower())
+                         select new { loader = entry.pair.k.GetValue("loader").ToString() }).Distinct()
+                    select fileLinks.loader).ToList();
         }
     }
 }

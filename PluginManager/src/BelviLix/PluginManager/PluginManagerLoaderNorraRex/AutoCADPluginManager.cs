@@ -36,11 +36,11 @@ namespace BelviLix.PluginManager.PluginManagerLoaderNorraRex
         [CommandMethod("MAGIPLUGINS")]
         public void InstallBelviLixPlugins()
         {
-            ACADPluginLoader pl = new ACADPluginLoader();
-            UpdateItemsWPF uWPF = new UpdateItemsWPF(pl);
+            ACADPluginLoader loader = new ACADPluginLoader();
+            UpdateItemsWPF window = new UpdateItemsWPF(loader);
             // The window is modal, so the cultures are restored only after the user closes it.
-            Application.ShowModalWindow(Application.MainWindow.Handle, uWPF, false);
-            pl.Restore();
+            Application.ShowModalWindow(Application.MainWindow.Handle, window, false);
+            loader.Restore();
         }
 
         /// <summary>
@@ -63,13 +63,13 @@ namespace BelviLix.PluginManager.PluginManagerLoaderNorraRex
                 try
                 {
                     //If the tab does not yet exist create new RibbonTabSource Element
-                    Autodesk.AutoCAD.Customization.RibbonTabSource rSource2 = new Autodesk.AutoCAD.Customization.RibbonTabSource(rRoot);
-                    rSource2.Name = tabName;
-                    rSource2.Id = tabId;
-                    rSource2.Aliases.Add(alias.ToUpper());
-                    rSource2.Text = tabTitle;
+                    Autodesk.AutoCAD.Customization.RibbonTabSource newTabSource = new Autodesk.AutoCAD.Customization.RibbonTabSource(rRoot);
+                    newTabSource.Name = tabName;
+                    newTabSource.Id = tabId;
+                    newTabSource.Aliases.Add(alias.ToUpper());
+                    newTabSource.Text = tabTitle;
                     //Add the RibbonTabSource to the RibbonRoot Element
-                    rRoot.RibbonTabSources.Add(rSource2);
+                    rRoot.RibbonTabSources.Add(newTabSource);
 
                     Autodesk.AutoCAD.Customization.WSRibbonTabSourceReference wsTabReference;
                     Autodesk.AutoCAD.Customization.Workspace workSpace;
@@ -79,7 +79,7 @@ namespace BelviLix.PluginManager.PluginManagerLoaderNorraRex
                     {
                         foreach (Autodesk.AutoCAD.Customization.Workspace w in cs.Workspaces)
                         {
-                            wsTabReference = Autodesk.AutoCAD.Customization.WSRibbonTabSourceReference.Create(rSource2);
+                            wsTabReference = Autodesk.AutoCAD.Customization.WSRibbonTabSourceReference.Create(newTabSource);
                             wsTabReference.SetParent(w.WorkspaceRibbonRoot);
                             w.WorkspaceRibbonRoot.WorkspaceTabs.Add(wsTabReference);
                         }
@@ -91,7 +91,7 @@ namespace BelviLix.PluginManager.PluginManagerLoaderNorraRex
                             workSpace = cs.getWorkspace(wsName);
                             if (workSpace != null)
                             {
-                                wsTabReference = Autodesk.AutoCAD.Customization.WSRibbonTabSourceReference.Create(rSource2);
+                                wsTabReference = Autodesk.AutoCAD.Customization.WSRibbonTabSourceReference.Create(newTabSource);
                                 wsTabReference.SetParent(workSpace.WorkspaceRibbonRoot);
                                 workSpace.WorkspaceRibbonRoot.WorkspaceTabs.Add(wsTabReference);
                             }
