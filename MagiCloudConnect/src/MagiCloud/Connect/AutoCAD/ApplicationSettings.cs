@@ -12,7 +12,7 @@ namespace MagiCloud.Connect.AutoCAD
 			PluginUpdater.CheckUpdate();
 			// The cache folder name includes the assembly version, so each version gets its own
 			// cache.
-			CacheFolder = $"{"MagiCloud Connect AutoCAD"} {Common.Utils.GetVersionNumber(Assembly.GetExecutingAssembly())}";
+			CacheFolder = $"MagiCloud Connect AutoCAD {Common.Utils.GetVersionNumber(Assembly.GetExecutingAssembly())}";
 		}
 
 		public AutoCADUISettings AutoCADSettings { get; set; }
